@@ -1,0 +1,15 @@
+namespace LocoSonos.Shell;
+
+/// <summary>
+/// Navigation destinations; the shell refreshes when the model's Route changes.
+/// </summary>
+public enum Route
+{
+    NowPlaying,
+    Favourites,
+    Playlists,
+    Radio,
+    Library,
+    Search,
+    Alarms,
+}
