@@ -1,4 +1,5 @@
 namespace LocoSonos.Ffi {
+    using LocoSonos.Ffi.Model;
     using System;
     using System.Threading;
     using System.Runtime.CompilerServices;

@@ -12,7 +12,7 @@ namespace LocoSonos.Ffi.Model {
         string modelNumber;
         string ip;
         string softwareVersion;
-        string icon;
+        string? icon;
         bool isVisible;
         PlayerCaps capabilities;
         /// <summary>
@@ -24,7 +24,7 @@ namespace LocoSonos.Ffi.Model {
         /// <summary>
         /// Parameter order matches the wire order used by FfiConverterTypePlayer.Read.
         /// </summary>
-        public Player(string Id, string RoomName, string ModelName, string ModelNumber, string Ip, string SoftwareVersion, string Icon, bool IsVisible, PlayerCaps Capabilities, byte Volume, bool Muted, bool Online) {
+        public Player(string Id, string RoomName, string ModelName, string ModelNumber, string Ip, string SoftwareVersion, string? Icon, bool IsVisible, PlayerCaps Capabilities, byte Volume, bool Muted, bool Online) {
             this.id = Id;
             this.roomName = RoomName;
             this.modelName = ModelName;
@@ -49,7 +49,7 @@ namespace LocoSonos.Ffi.Model {
         public string ModelNumber { get => this.modelNumber; init => this.modelNumber = value; }
         public string Ip { get => this.ip; init => this.ip = value; }
         public string SoftwareVersion { get => this.softwareVersion; init => this.softwareVersion = value; }
-        public string Icon { get => this.icon; init => this.icon = value; }
+        public string? Icon { get => this.icon; init => this.icon = value; }
         public bool IsVisible { get => this.isVisible; init => this.isVisible = value; }
         public PlayerCaps Capabilities { get => this.capabilities; init => this.capabilities = value; }
         public byte Volume { get => this.volume; init => this.volume = value; }
@@ -152,7 +152,7 @@ namespace LocoSonos.Ffi.Model {
         /// Outputs follow constructor order, so positional patterns match the constructor arguments
         /// one for one.
         /// </summary>
-        public void Deconstruct(out string Id, out string RoomName, out string ModelName, out string ModelNumber, out string Ip, out string SoftwareVersion, out string Icon, out bool IsVisible, out PlayerCaps Capabilities, out byte Volume, out bool Muted, out bool Online)
+        public void Deconstruct(out string Id, out string RoomName, out string ModelName, out string ModelNumber, out string Ip, out string SoftwareVersion, out string? Icon, out bool IsVisible, out PlayerCaps Capabilities, out byte Volume, out bool Muted, out bool Online)
         {
             Id = this.Id;
             RoomName = this.RoomName;
@@ -379,14 +379,14 @@ namespace LocoSonos.Ffi.Model {
     {
         uint position;
         string title;
-        string artist;
-        string album;
+        string? artist;
+        string? album;
         /// <summary>
         /// Null means the core sent no duration; zero is a real value and is distinct from null.
         /// </summary>
         ulong? durationMs;
-        string artKey;
-        public QueueItem(uint Position, string Title, string Artist, string Album, ulong? DurationMs, string ArtKey) {
+        string? artKey;
+        public QueueItem(uint Position, string Title, string? Artist, string? Album, ulong? DurationMs, string? ArtKey) {
             this.position = Position;
             this.title = Title;
             this.artist = Artist;
@@ -397,10 +397,10 @@ namespace LocoSonos.Ffi.Model {
         virtual protected System.Type EqualityContract => typeof(QueueItem);
         public uint Position { get => this.position; init => this.position = value; }
         public string Title { get => this.title; init => this.title = value; }
-        public string Artist { get => this.artist; init => this.artist = value; }
-        public string Album { get => this.album; init => this.album = value; }
+        public string? Artist { get => this.artist; init => this.artist = value; }
+        public string? Album { get => this.album; init => this.album = value; }
         public ulong? DurationMs { get => this.durationMs; init => this.durationMs = value; }
-        public string ArtKey { get => this.artKey; init => this.artKey = value; }
+        public string? ArtKey { get => this.artKey; init => this.artKey = value; }
         public override string ToString() {
             var sb = new System.Text.StringBuilder("QueueItem");
             sb.Append(" { ");
@@ -459,7 +459,7 @@ namespace LocoSonos.Ffi.Model {
             this.artKey = original.artKey;
         }
 
-        public void Deconstruct(out uint Position, out string Title, out string Artist, out string Album, out ulong? DurationMs, out string ArtKey)
+        public void Deconstruct(out uint Position, out string Title, out string? Artist, out string? Album, out ulong? DurationMs, out string? ArtKey)
         {
             Position = this.Position;
             Title = this.Title;

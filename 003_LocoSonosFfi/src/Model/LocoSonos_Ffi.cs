@@ -150,6 +150,51 @@ namespace LocoSonos.Ffi.Model {
     }
 
     /// <summary>
+    /// Same count-then-items layout, with each item encoded by the Alarm converter.
+    /// </summary>
+    class FfiConverterSequenceTypeAlarm: FfiConverterRustBuffer<Alarm[]>
+    {
+        public override Alarm[] Read(BigEndianStream stream)
+        {
+            var length = stream.ReadInt();
+            if (length == 0) {
+                return [];
+            }
+            var array = new Alarm[length];
+            var readItemFn = FfiConverterTypeAlarm.INSTANCE.Read;
+            for (int i = 0; i < length; i++) {
+                array[i] = readItemFn(stream);
+            }
+            return array;
+        }
+
+        public override int AllocationSize(Alarm[] value)
+        {
+            var sizeForLength = 4;
+            if (value == null) {
+                return sizeForLength;
+            }
+
+            var allocationSizeFn = FfiConverterTypeAlarm.INSTANCE.AllocationSize;
+            var sizeForItems = value.Sum(item => allocationSizeFn(item));
+            return sizeForLength + sizeForItems;
+        }
+
+        public override void Write(Alarm[] value, BigEndianStream stream)
+        {
+            if (value == null) {
+                stream.WriteInt(0);
+                return;
+            }
+
+            stream.WriteInt(value.Length);
+            var writerFn = FfiConverterTypeAlarm.INSTANCE.Write;
+            value.ForEach(item => writerFn(item, stream));
+        }
+        public static FfiConverterSequenceTypeAlarm INSTANCE = new FfiConverterSequenceTypeAlarm();
+    }
+
+    /// <summary>
     /// Same count-then-items layout as the string sequence, with each item encoded by the
     /// BrowseItem converter.
     /// </summary>
@@ -238,6 +283,51 @@ namespace LocoSonos.Ffi.Model {
             value.ForEach(item => writerFn(item, stream));
         }
         public static FfiConverterSequenceTypeGroup INSTANCE = new FfiConverterSequenceTypeGroup();
+    }
+
+    /// <summary>
+    /// Same count-then-items layout, with each item encoded by the Household converter.
+    /// </summary>
+    class FfiConverterSequenceTypeHousehold: FfiConverterRustBuffer<Household[]>
+    {
+        public override Household[] Read(BigEndianStream stream)
+        {
+            var length = stream.ReadInt();
+            if (length == 0) {
+                return [];
+            }
+            var array = new Household[length];
+            var readItemFn = FfiConverterTypeHousehold.INSTANCE.Read;
+            for (int i = 0; i < length; i++) {
+                array[i] = readItemFn(stream);
+            }
+            return array;
+        }
+
+        public override int AllocationSize(Household[] value)
+        {
+            var sizeForLength = 4;
+            if (value == null) {
+                return sizeForLength;
+            }
+
+            var allocationSizeFn = FfiConverterTypeHousehold.INSTANCE.AllocationSize;
+            var sizeForItems = value.Sum(item => allocationSizeFn(item));
+            return sizeForLength + sizeForItems;
+        }
+
+        public override void Write(Household[] value, BigEndianStream stream)
+        {
+            if (value == null) {
+                stream.WriteInt(0);
+                return;
+            }
+
+            stream.WriteInt(value.Length);
+            var writerFn = FfiConverterTypeHousehold.INSTANCE.Write;
+            value.ForEach(item => writerFn(item, stream));
+        }
+        public static FfiConverterSequenceTypeHousehold INSTANCE = new FfiConverterSequenceTypeHousehold();
     }
 
     /// <summary>
@@ -384,7 +474,7 @@ namespace LocoSonos.Ffi.Model {
         /// lifted back into a string; a failure reported through the call status is raised by
         /// RustCall rather than returned.
         /// </summary>
-        public static string LocoErrorMessage(LocoException error) => FfiConverterString.INSTANCE.Lift(_UniffiHelpers.RustCall((ref UniffiRustCallStatus status) => _UniFFILib.uniffi_loco_model_fn_func_loco_error_message(
+        public static string LocoErrorMessage(this LocoException error) => FfiConverterString.INSTANCE.Lift(_UniffiHelpers.RustCall((ref UniffiRustCallStatus status) => _UniFFILib.uniffi_loco_model_fn_func_loco_error_message(
             FfiConverterTypeLocoError.INSTANCE.Lower(error), ref status)));
 
     }
@@ -409,8 +499,8 @@ namespace LocoSonos.Ffi.Model {
     }
 
     /// <summary>
-    /// The explicit numbers are the values exchanged with the native side, so reordering or
-    /// renumbering members changes what each value means there.
+    /// The explicit numbers stay on this side: the converters send each member as its value plus
+    /// one, a tag from 1.
     /// </summary>
     public enum ItemKind
     {
@@ -543,7 +633,7 @@ namespace LocoSonos.Ffi {
         SearchResults SearchLibrary(string householdId, string term);
         void Seek(string groupId, ulong positionMs);
         void SetCrossfade(string groupId, bool on);
-        void SetFocus(string groupId);
+        void SetFocus(string? groupId);
         void SetGroupMembers(string coordinatorId, string[] memberIds);
         void SetGroupMute(string groupId, bool muted);
         void SetGroupVolume(string groupId, byte volume);

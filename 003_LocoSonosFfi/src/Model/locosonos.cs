@@ -179,21 +179,6 @@ namespace LocoSonos.Ffi.Model {
     }
 }
 namespace LocoSonos.Ffi.Model {
-    
-    
-    /// <summary>
-    /// Member order here is independent of the wire values; the converter maps each member to a
-    /// fixed tag, so reordering members does not change the encoding.
-    /// </summary>
-    public enum TransportState {
-        
-        Playing,
-        PausedPlayback,
-        Stopped,
-        Transitioning
-    }
-}
-namespace LocoSonos.Ffi.Model {
     class FfiConverterTypeTransportState: FfiConverterRustBuffer<TransportState> {
         public static FfiConverterTypeTransportState INSTANCE = new FfiConverterTypeTransportState();
 
@@ -240,24 +225,6 @@ namespace LocoSonos.Ffi.Model {
                     throw new InternalException(String.Format("invalid enum value '{0}' in FfiConverterTypeTransportState.Write()", value));
             }
         }
-    }
-}
-namespace LocoSonos.Ffi.Model {
-    
-    
-    /// <summary>
-    /// The converter encodes Mon as 1 through Sun as 7, a Monday-first numbering that differs from
-    /// System.DayOfWeek, where Sunday is 0. Convert by name, not by casting.
-    /// </summary>
-    public enum Weekday {
-        
-        Mon,
-        Tue,
-        Wed,
-        Thu,
-        Fri,
-        Sat,
-        Sun
     }
 }
 namespace LocoSonos.Ffi.Model {
