@@ -10,7 +10,7 @@ public static class AlarmTypes
 
 	/// <summary>The days of the week in display order.</summary>
 	public static readonly Weekday[] OrderedDays =
-		[Weekday.Monday, Weekday.Tuesday, Weekday.Wednesday, Weekday.Thursday, Weekday.Friday, Weekday.Saturday, Weekday.Sunday];
+		[Weekday.Mon, Weekday.Tue, Weekday.Wed, Weekday.Thu, Weekday.Fri, Weekday.Sat, Weekday.Sun];
 
 	/// <summary>The countdown to show for a group's sleep timer at the given wall-clock instant: the last reported
 	/// value minus the time elapsed since it was sampled, never below zero. The player counts the sleep timer down
@@ -38,6 +38,17 @@ public static class AlarmTypes
 
 	public static string ShortName(this Weekday d) => d.ToString();
 
+	/// <summary>How often the alarm rings, for its row: the named patterns, or the chosen days in display order.</summary>
+	public static string Label(this Recurrence r) => r switch
+	{
+		Recurrence.Once => "Once",
+		Recurrence.Daily => "Every day",
+		Recurrence.Weekdays => "Weekdays",
+		Recurrence.Weekends => "Weekends",
+		Recurrence.Custom c => string.Join(", ", OrderedDays.Where(c.Days.Contains).Select(ShortName)),
+		_ => "",
+	};
+
 	/// <summary>A new alarm with the form defaults; <paramref name="roomId"/> is the room it rings in.</summary>
 	public static Alarm NewAlarm(string roomId) => new(
 		Id: "",
@@ -46,10 +57,10 @@ public static class AlarmTypes
 		Duration: "01:00:00",
 		Recurrence: new Recurrence.Daily(),
 		Enabled: true,
-		PlaylistUri: null,
-		ObjectId: null,
 		ProgramUri: null,
-		PlayMode: new PlayMode(Shuffle: false, Repeat: RepeatMode.None),
+		ProgramTitle: null,
+		ProgramMetadata: null,
+		PlayMode: new PlayMode(Shuffle: false, Repeat: RepeatMode.Off),
 		Volume: 20,
 		IncludeLinkedZones: false);
 

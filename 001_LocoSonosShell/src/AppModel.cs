@@ -417,6 +417,7 @@ public sealed class AppModel : ObservableObject
         Households = [];
         expectations.Clear();
         libraryChecks.Clear();
+        libraryAvailable.Clear();
         if (pending.Count > 0)
         {
             pending.Clear();
@@ -504,7 +505,10 @@ public sealed class AppModel : ObservableObject
                     if (!HoldActive("g:" + g.CoordinatorId)) return g;
                     return FindGroup(g.CoordinatorId) is { } held ? g with { GroupVolume = held.GroupVolume } : g;
                 }).ToArray();
-                var household = u.Household with { Groups = groups };
+                // A member's volume the user settled on is kept the same way, as PlayerUpdated does.
+                var players = u.Household.Players.Select(p =>
+                    HoldActive("p:" + p.Id) && FindPlayer(p.Id) is { } held ? p with { Volume = held.Volume, Muted = held.Muted } : p).ToArray();
+                var household = u.Household with { Groups = groups, Players = players };
                 var existing = Array.FindIndex(households, h => h.Id == household.Id);
                 // A new household is sorted in. An existing one is replaced in place, so its
                 // position does not move while it is being updated.
@@ -750,7 +754,7 @@ public sealed class AppModel : ObservableObject
     {
         var id = coordinatorId ?? selectedCoordinatorId;
         if (id is null || FindGroup(id) is not { } group) return;
-        var target = CoreTypes.IsPlaying(group) ? TransportState.Paused : TransportState.Playing;
+        var target = CoreTypes.IsPlaying(group) ? TransportState.PausedPlayback : TransportState.Playing;
         var now = CoreTypes.NowMs(clock);
         var old = MutateGroup(id, x => x with
         {
@@ -773,7 +777,7 @@ public sealed class AppModel : ObservableObject
     {
         var id = coordinatorId ?? selectedCoordinatorId;
         if (id is null) return;
-        var old = MutateGroup(id, x => x with { Transport = TransportState.Paused });
+        var old = MutateGroup(id, x => x with { Transport = TransportState.PausedPlayback });
         Perform(() => Restore(old), c => c.Pause(id));
     }
 

@@ -117,7 +117,7 @@ public sealed class AppSettings
 	{
 		DefaultPlayAction.PlayNext => PlayAction.PlayNext,
 		DefaultPlayAction.AddToEnd => PlayAction.AddToEnd,
-		_ => PlayAction.Replace,
+		_ => PlayAction.ReplaceQueue,
 	};
 
 	/// <summary>Stored settings converted for the Rust core. Environment entries are accepted as ',' lists so the same

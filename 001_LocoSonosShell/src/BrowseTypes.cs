@@ -7,7 +7,7 @@ public static class BrowseTypes
 {
 	/// <summary>Play actions in the context menu's fixed order.</summary>
 	public static readonly PlayAction[] MenuActions =
-		[PlayAction.PlayNow, PlayAction.PlayNext, PlayAction.AddToEnd, PlayAction.Replace];
+		[PlayAction.PlayNow, PlayAction.PlayNext, PlayAction.AddToEnd, PlayAction.ReplaceQueue];
 
 	/// <summary>Display title for a library tab.</summary>
 	public static string Title(this LibrarySegment s) => s == LibrarySegment.AlbumArtists ? "Album Artists" : s.ToString();
@@ -31,11 +31,11 @@ public static class BrowseTypes
 	public static bool IsStation(this BrowseItem item) => item.Playable && !item.Queueable;
 
 	/// <summary>A shortcut entry: a container, not playable itself.</summary>
-	public static bool IsShortcut(this BrowseItem item) => item.Kind == ItemKind.Container && !item.Playable;
+	public static bool IsShortcut(this BrowseItem item) => item.Kind == ItemKind.Folder && !item.Playable;
 
 	/// <summary>The source shown while this item starts playing: stations play direct, everything else via the queue.</summary>
 	public static SourceKind PlaceholderSource(this BrowseItem item)
-		=> item.IsStation() ? SourceKind.Station : SourceKind.Queue;
+		=> item.IsStation() ? SourceKind.Radio : SourceKind.Queue;
 
 	/// <summary>Context-menu label per play action.</summary>
 	public static string Label(this PlayAction action) => action switch
@@ -43,7 +43,7 @@ public static class BrowseTypes
 		PlayAction.PlayNow => "Play Now",
 		PlayAction.PlayNext => "Play Next",
 		PlayAction.AddToEnd => "Add to End of Queue",
-		_ => "Replace Queue", // PlayAction.Replace
+		_ => "Replace Queue", // PlayAction.ReplaceQueue
 	};
 
 	/// <summary>The root an object id belongs to: "SQ:" for saved queues, "A:" for the music library and shares,

@@ -39,7 +39,7 @@ public static class CoreTypes
     }
 
     /// True when the household can take commands.
-    public static bool IsControllable(this Household h) => h.Generation != Generation.Unsupported;
+    public static bool IsControllable(this Household h) => h.Generation != SonosGen.S1;
 
     public static bool IsPlaying(this Group g)
         => g.Transport is TransportState.Playing or TransportState.Transitioning;
@@ -63,7 +63,7 @@ public static class CoreTypes
     /// Whether the progress bar may be dragged: only queue and stream content with a
     /// known duration can be seeked within.
     public static bool IsSeekable(this Group g)
-        => g.Source is SourceKind.Queue or SourceKind.Stream
+        => g.Source is SourceKind.Queue or SourceKind.Other
             && g.NowPlaying?.DurationMs is > 0;
 
     public static bool UsesQueue(this Group g) => g.Source == SourceKind.Queue;

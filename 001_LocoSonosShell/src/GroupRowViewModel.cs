@@ -73,6 +73,25 @@ public sealed class GroupRowViewModel : ObservableObject
     /// <summary>The transport glyph's name, for its automation peer.</summary>
     public string PlayStateGlyphName => isPlaying ? "playing" : "paused";
 
+    /// <summary>Brings the row and its member rows in step with the group.</summary>
+    public void Update(Household household, Group group)
+    {
+        var offline = CoreTypes.FindPlayer(household, group.CoordinatorId) is not { Online: true };
+        HouseholdId = household.Id;
+        DisplayName = group.DisplayName;
+        IsPlaying = CoreTypes.IsPlaying(group);
+        Muted = group.GroupMuted;
+        Offline = offline;
+        Pending = group.MemberIds.Any(model.PendingPlayers.Contains);
+        Volume = group.GroupVolume;
+        ArtKey = group.NowPlaying?.ArtKey;
+        Source = group.Source;
+        MemberCount = group.MemberIds.Length;
+        FocusMark = model.SelectedCoordinatorId == coordinatorId;
+        Subtitle = SubtitleFor(household, group, offline);
+        MemberRowViewModel.SyncMembers(Members, model, household, group);
+    }
+
     /// <summary>The row's second line: the connection state, or what is playing.</summary>
     private static string SubtitleFor(Household household, Group group, bool offline)
     {

@@ -24,7 +24,7 @@ public sealed record MediaSnapshot(
         var status = group.Transport switch
         {
             TransportState.Playing or TransportState.Transitioning => MediaStatus.Playing,
-            TransportState.Paused => MediaStatus.Paused,
+            TransportState.PausedPlayback => MediaStatus.Paused,
             _ => now is null ? MediaStatus.Stopped : MediaStatus.Paused,
         };
         // Joins artist, or station when no artist, with the room name and skips nulls, so "Artist

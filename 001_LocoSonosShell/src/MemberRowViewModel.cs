@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using LocoSonos.Ffi;
 using LocoSonos.Ffi.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -59,6 +60,18 @@ public sealed class MemberRowViewModel : ObservableObject
     public void ToggleMute() => model.TogglePlayerMute(playerId);
 
     public void Leave() => model.Leave(playerId);
+
+    /// <summary>Makes <paramref name="rows"/> one row per member of the group, in member order,
+    /// keeping the rows that survive.</summary>
+    public static void SyncMembers(ObservableCollection<MemberRowViewModel> rows, AppModel model, Household household, Group group)
+    {
+        var players = group.MemberIds.Select(id => CoreTypes.FindPlayer(household, id)).OfType<Player>().ToList();
+        CollectionSync.Sync(rows, [.. players.Select(p => p.Id)], r => r.PlayerId, id => new MemberRowViewModel(model, id));
+        foreach (var (row, player) in rows.Zip(players))
+        {
+            row.Update(player, group, model.PendingPlayers.Contains(player.Id));
+        }
+    }
 
     internal void Update(Player player, Group group, bool isPending)
     {

@@ -5,7 +5,7 @@ namespace LocoSonos.Shell;
 /// </summary>
 public enum Route
 {
-    NowPlaying,
+    Rooms,
     Favourites,
     Playlists,
     Radio,

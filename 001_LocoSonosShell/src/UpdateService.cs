@@ -32,8 +32,8 @@ public sealed partial class UpdateService : ObservableObject
         this.settings = settings;
         this.ui = ui;
         this.log = log;
-        // When not installed, the state stays Unsupported and checks and scheduling do nothing.
-        State = backend.IsInstalled ? UpdateState.Idle : UpdateState.Unsupported;
+        // When not installed, the state stays Disabled and checks and scheduling do nothing.
+        State = backend.IsInstalled ? UpdateState.Idle : UpdateState.Disabled;
     }
 
     private readonly IUpdateBackend backend;

@@ -115,7 +115,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         {
             if (e.PropertyName != nameof(UpdateService.State)) return;
             UpdateBar.Title = "LocoSonos " + updates.ReadyVersion + " is ready";
-            UpdateBar.IsOpen = updates.State == UpdateState.ReadyToApply;
+            UpdateBar.IsOpen = updates.State == UpdateState.Ready;
         };
         if (App.Options.UpdateNow)
         {
@@ -124,7 +124,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             {
                 await updates.CheckAsync();
                 Log.Info($"update test: {updates.State} {updates.ReadyVersion} {updates.Error}");
-                if (updates.State == UpdateState.ReadyToApply)
+                if (updates.State == UpdateState.Ready)
                     DispatcherQueue.TryEnqueue(() => RestartToUpdate_Click(this, new RoutedEventArgs()));
             });
         }
@@ -333,7 +333,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
     void UpdateScreen()
     {
-        var playing = shell.Screen == ShellScreen.Playing;
+        var playing = shell.Screen == ShellScreen.Rooms;
         PollingBar.IsOpen = shell.Polling && playing;
         Bar.Visibility = (playing && shell.Focused.HasGroup).Visible();
         UpdateQueuePane(playing);
@@ -349,7 +349,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         // The settings view is created once and reused; other screens are built anew each time the
         // key changes.
         Body.Content = showingSettings ? settingsView ??= new SettingsView(model, settings, Reconnect, ApplyDesktopSettings, () => desktop, updates)
-            : shell.Screen is ShellScreen.Discovered or ShellScreen.NoSpeakers
+            : shell.Screen is ShellScreen.LocalNetworkDenied or ShellScreen.NoSpeakers
             ? StatusViews.NoSpeakers(() => Dialogs.FirewallHelp(Root.XamlRoot), () => AddSpeaker(), model.Rescan)
             : playing ? RouteView()
             : StatusViews.Discovering();

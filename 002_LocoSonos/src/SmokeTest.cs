@@ -288,7 +288,7 @@ internal static partial class SmokeTest
         if (model.FocusedLibraryAvailable == true)
         {
             model.LibrarySegment = LibrarySegment.Tracks;
-            model.SelectRoute(Route.Tracks);
+            model.SelectRoute(Route.Library);
             BrowseListView? tracks = null;
             // The current list is captured inside the condition, so it is available after the
             // wait. It must be loaded and not empty.

@@ -249,7 +249,7 @@ sealed class RetroWindow : Window
         {
             // With no focused group an empty queue is sent only once; sentQueueKey stays "" until
             // a group appears again.
-            if (sentQueueKey != "") { sentQueueKey = ""; Send(RetroMessage.Queue(Array.Empty<QueueItem>())); }
+            if (sentQueueKey != "") { sentQueueKey = ""; Send(RetroMessage.Queue(Array.Empty<QueueItem>(), null)); }
             return;
         }
         // Only groups that use a queue report a current position; otherwise it is null and the key

@@ -150,7 +150,7 @@ internal sealed class SettingsView : UserControl
         if (Down(VirtualKey.Control)) mods |= HotkeyModifiers.Control;
         if (Down(VirtualKey.Menu)) mods |= HotkeyModifiers.Alt;
         if (Down(VirtualKey.Shift)) mods |= HotkeyModifiers.Shift;
-        if (Down(VirtualKey.LeftWindows) || Down(VirtualKey.RightWindows)) mods |= HotkeyModifiers.Windows;
+        if (Down(VirtualKey.LeftWindows) || Down(VirtualKey.RightWindows)) mods |= HotkeyModifiers.Win;
 
         var shortcut = new Shortcut(key, mods);
         // An invalid shortcut leaves recording on, so pressing a modifier alone just waits for the
@@ -518,7 +518,7 @@ internal sealed class SettingsView : UserControl
     {
         Header(page, "Updates");
         // No manifest in development builds, so everything below would be switches that do nothing.
-        var installed = updates.State != UpdateState.Unavailable;
+        var installed = updates.State != UpdateState.Disabled;
         var auto = new ToggleSwitch { Header = "Check for and install updates automatically", IsOn = settings.AutoUpdate, IsEnabled = installed };
         auto.Toggled += (_, _) => { settings.AutoUpdate = auto.IsOn; settings.Save(); updates.ApplySettings(); };
 
@@ -542,7 +542,7 @@ internal sealed class SettingsView : UserControl
         {
             status.Text = updates.State switch
             {
-                UpdateState.Unavailable => "",
+                UpdateState.Disabled => "",
                 UpdateState.Checking => "Checking…",
                 UpdateState.Downloading => $"Downloading… {updates.Progress}%",
                 UpdateState.UpToDate => "LocoSonos is up to date.",

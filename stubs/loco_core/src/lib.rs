@@ -363,6 +363,17 @@ impl State {
         Err(LocoError::NotFound(id.to_string()))
     }
 
+    /// Samples the group's position now, as a fresh read from its speakers would, and gives the
+    /// GroupUpdated that reports it.
+    pub fn read_group(&mut self, h: usize, g: usize, now: u64) -> Option<Event> {
+        let home = &mut self.homes[h];
+        let view = home.group_view(&home.groups[g], &self.found, now)?;
+        home.groups[g].position_ms = view.position_ms;
+        home.groups[g].sampled_at_ms = now;
+        let view = Group { position_sampled_at_ms: now, ..view };
+        Some(Event::delta(StateDelta::GroupUpdated(home.id.clone(), view)))
+    }
+
     /// The indices (household, group) of the group whose shown coordinator or group id is `id`.
     pub fn group_index(&self, id: &str) -> Result<(usize, usize), LocoError> {
         for (h, home) in self.homes.iter().enumerate() {
@@ -380,6 +391,8 @@ impl State {
 
 enum Job {
     Discover,
+    /// Listener calls that a command caused, made from the worker so they keep their order.
+    Deliver(Vec<Event>),
 }
 
 pub struct Core {
@@ -436,6 +449,7 @@ impl Core {
         while let Ok(job) = jobs.recv() {
             let done = catch_unwind(AssertUnwindSafe(|| match job {
                 Job::Discover => self.discover(),
+                Job::Deliver(events) => events.into_iter().for_each(|e| self.deliver(e)),
             }));
             if done.is_err() {
                 eprintln!("loco_core: a background job failed");
@@ -695,7 +709,15 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_set_focus(
 ) {
     let group_id = arg::<Option<String>>(group_id, "focus");
     quiet(ptr, status, |core| {
-        core.state().focus = group_id?;
+        let focus = group_id?;
+        let mut state = core.state();
+        let read = match focus.as_deref().map(|id| state.group_index(id)) {
+            Some(Ok((h, g))) => state.read_group(h, g, now_ms()),
+            _ => None,
+        };
+        state.focus = focus;
+        drop(state);
+        core.send(Job::Deliver(read.into_iter().collect()));
         Ok(())
     })
 }
