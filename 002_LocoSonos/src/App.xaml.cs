@@ -52,7 +52,7 @@ public partial class App : Application
         // window open. when retro replaces main, the main window stays hidden
         if (settings.RetroOnLaunch && !Options.SmokeTest)
         {
-            window.ToggleRetro(triggerBurn: false);
+            window.ToggleRetro(swap: false);
         }
         // With retro replacing main, the main window is never activated on launch; without
         // RetroOnLaunch this has no effect.

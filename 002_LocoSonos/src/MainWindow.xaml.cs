@@ -311,6 +311,8 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
     async void RestartToUpdate_Click(object sender, RoutedEventArgs e)
     {
+        // Nothing is shut down unless a downloaded update is there to restart onto.
+        if (updates.State != UpdateState.Ready) return;
         closing = true;
         ticker.Stop();
         // Updates stop before restarting so no check runs while the installer takes over.
@@ -335,7 +337,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
     {
         var playing = shell.Screen == ShellScreen.Rooms;
         PollingBar.IsOpen = shell.Polling && playing;
-        Bar.Visibility = (playing && shell.Focused.HasGroup).Visible();
+        Bar.Visibility = Ui.Visible(playing && shell.Focused.HasGroup);
         UpdateQueuePane(playing);
         // The key names what Body shows; an unchanged key returns early so a property change does
         // not rebuild the view and lose its scroll and state. Browse views also key on the
@@ -551,7 +553,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
                     // WinUI keeps a highlighted row highlighted even after SelectedItem is
                     // cleared.
                     if (selected is null && previous is not null)
-                        DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
+                        DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, () =>
                         {
                             // The check runs at low priority after layout, and only if nothing was
                             // selected meanwhile, so a later real selection is not undone.
@@ -587,6 +589,34 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         menu.Opening += (_, _) => FillGroupMenu(menu, row);
         item.ContextFlyout = menu;
         return item;
+    }
+
+    /// <summary>A group row's context menu, built as it opens so it matches the group then.</summary>
+    void FillGroupMenu(MenuFlyout menu, GroupRowViewModel row)
+    {
+        menu.Items.Clear();
+        var id = row.CoordinatorId;
+        if (model.FindGroup(id) is not { } group) return;
+        menu.Items.Add(MenuItem(row.IsPlaying ? "Pause" : "Play", () => model.TogglePlayPause(id)));
+        menu.Items.Add(MenuItem(row.Muted ? "Unmute" : "Mute", () => model.ToggleGroupMute(id)));
+        var sleep = new MenuFlyoutSubItem { Text = "Sleep Timer" };
+        foreach (var item in SleepMenus.Items(group.SleepTimerRemainingS is not null, minutes => model.SetSleepTimer(minutes, id), null))
+            sleep.Items.Add(item);
+        menu.Items.Add(sleep);
+        var sources = model.LineInSources(group);
+        var tvs = model.TvPlayers(group);
+        if (sources.Count + tvs.Count > 0) menu.Items.Add(new MenuFlyoutSeparator());
+        foreach (var source in sources)
+            menu.Items.Add(MenuItem("Line-In: " + source.RoomName, () => model.PlayLineIn(source.Id, id)));
+        foreach (var tv in tvs)
+            menu.Items.Add(MenuItem("TV: " + tv.RoomName, () => model.PlayTv(tv.Id, id)));
+        menu.Items.Add(new MenuFlyoutSeparator());
+        menu.Items.Add(MenuItem("Group Rooms…", () =>
+        {
+            model.SelectedCoordinatorId = id;
+            _ = ShowGrouping();
+        }));
+        menu.Items.Add(MenuItem("Ungroup", () => model.Ungroup(id), enabled: row.MemberCount > 1));
     }
 
     internal static MenuFlyoutItem MenuItem(string text, Action action, bool enabled = true)

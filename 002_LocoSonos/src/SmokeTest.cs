@@ -257,7 +257,7 @@ internal static partial class SmokeTest
             model.SelectedCoordinatorId = id;
             Log($"play {target.DisplayName} (was {target.Transport}, source {target.Source})");
             model.Play(id);
-            Check(await WaitCore(model, "core confirms playing", id, g => g.Transport == TransportState.TRANSPORT_STATE_PLAYING), "play");
+            Check(await WaitCore(model, "core confirms playing", id, g => g.Transport == TransportState.Playing), "play");
             // Gives now-playing metadata time to arrive before the screenshot and the log line.
             await Task.Delay(3000);
             await Shot(window, o, "3-playing");
@@ -265,7 +265,7 @@ internal static partial class SmokeTest
                 Log($"now playing: {np.NowPlaying?.Title ?? "-"} / {np.NowPlaying?.Station ?? "-"} ({np.Source})");
             model.Pause(id);
             Check(await WaitCore(model, "core confirms paused/stopped", id,
-                g => g.Transport is TransportState.TRANSPORT_STATE_PAUSED_PLAYBACK or TransportState.TRANSPORT_STATE_STOPPED), "pause");
+                g => g.Transport is TransportState.PausedPlayback or TransportState.Stopped), "pause");
         }
     }
 
@@ -467,7 +467,7 @@ internal static partial class SmokeTest
                     // don't flood the log.
                     if (seen != $"{g.Transport} {g.Source} {g.NowPlaying?.Title}")
                         Log($"  core: {seen = $"{g.Transport} {g.Source} {g.NowPlaying?.Title}"} (status {model.Status.GetType().Name})");
-                    return g.Transport == TransportState.TRANSPORT_STATE_PLAYING;
+                    return g.Transport == TransportState.Playing;
                 }, 30);
                 Check(playing, "play station");
                 if (model.Toast is { } t) Log("toast: " + t.Message);
@@ -476,7 +476,7 @@ internal static partial class SmokeTest
                 Check(await WaitCore(model, "core confirms stopped", id, g =>
                 {
                     if (seen != $"{g.Transport}") Log("  core: " + (seen = $"{g.Transport}"));
-                    return g.Transport is TransportState.TRANSPORT_STATE_PAUSED_PLAYBACK or TransportState.TRANSPORT_STATE_STOPPED;
+                    return g.Transport is TransportState.PausedPlayback or TransportState.Stopped;
                 }, 30), "stop station");
             }
         }
@@ -492,7 +492,7 @@ internal static partial class SmokeTest
                 return;
             }
             Log("queueing album " + album.Title);
-            model.PlayItem(album, PlayAction.PLAY_ACTION_ENQUEUE);
+            model.PlayItem(album, PlayAction.AddToEnd);
 
             // ADD TO END, then move, remove and clear, each confirmed from the core's queue.
             uint count = 0;
@@ -580,7 +580,7 @@ internal static partial class SmokeTest
             await Task.Delay(1000);
             await RetroScript<object?>("document.querySelector('#webamp #pause').click()");
             await WaitCore(model, "retro Pause → speaker paused", coordinator,
-                g => g.Transport is TransportState.TRANSPORT_STATE_PAUSED_PLAYBACK or TransportState.TRANSPORT_STATE_STOPPED, 8);
+                g => g.Transport is TransportState.PausedPlayback or TransportState.Stopped, 8);
         }
 
         // Skins replace the player's appearance in place (rec/25, SKINS_SPEC.md §4). Each bundled skin is installed and the
@@ -663,7 +663,7 @@ internal static partial class SmokeTest
             var edited = test with
             {
                 Id = alarmId, StartTime = "03:34:00",
-                Recurrence = new Recurrence.Custom([Weekday.WEEKDAY_MONDAY, Weekday.WEEKDAY_WEDNESDAY]),
+                Recurrence = new Recurrence.Custom([Weekday.Mon, Weekday.Wed]),
             };
             var editId = await model.SaveAlarmAsync(edited, household.Id);
             // The edit keeps the same Id and must stay disabled, so it updates the alarm rather
@@ -697,10 +697,10 @@ internal static partial class SmokeTest
             // The room plays its own line-in as the source.
             model.PlayLineIn(id, id);
             Check(await WaitCore(model, "line-in playing", id,
-                g => g.Source == SourceKind.SOURCE_KIND_LINE_IN && g.Transport == TransportState.TRANSPORT_STATE_PLAYING, 30), "line-in");
+                g => g.Source == SourceKind.LineIn && g.Transport == TransportState.Playing, 30), "line-in");
             model.Pause(id);
             Check(await WaitCore(model, "line-in stopped", id,
-                g => g.Transport is TransportState.TRANSPORT_STATE_PAUSED_PLAYBACK or TransportState.TRANSPORT_STATE_STOPPED, 30), "line-in stopped");
+                g => g.Transport is TransportState.PausedPlayback or TransportState.Stopped, 30), "line-in stopped");
         }
         else Log("SKIP line-in: " + room.DisplayName + " has no line-in");
     }

@@ -52,14 +52,14 @@ public static class Ui
     /// </summary>
     public static string Kind(BrowseItem item) => item.Kind switch
     {
-        ItemKind.Favorite when item.Playable && !item.Queueable => "\uE701",
-        ItemKind.Favorite => "\uE734",
+        ItemKind.Favourite when item.Playable && !item.Queueable => "\uE701",
+        ItemKind.Favourite => "\uE734",
         ItemKind.Track => "\uE701",
         ItemKind.Album => "\uE93C",
-        ItemKind.Station or ItemKind.Playlist => "\uE8FD",
+        ItemKind.Radio or ItemKind.Playlist => "\uE8FD",
         ItemKind.Artist or ItemKind.Composer => "\uE77B",
         ItemKind.Genre => "\uE8B7",
-        ItemKind.Share => "\uE8EC",
+        ItemKind.Folder => "\uE8EC",
         _ => "\uE8D6",
     };
 
@@ -69,9 +69,22 @@ public static class Ui
     public static string Source(SourceKind source) => source switch
     {
         SourceKind.Queue => "\uE701",
-        SourceKind.Tuner => "\uE7F6",
+        SourceKind.Radio => "\uE7F6",
         SourceKind.LineIn => "\uE7F4",
         SourceKind.Tv => "\uE774",
         _ => "\uE8D6",
     };
+
+    /// <summary>Places the element in a grid row, for elements built inline in a Grid.</summary>
+    public static T WithGridRow<T>(this T element, int row) where T : FrameworkElement
+    {
+        Microsoft.UI.Xaml.Controls.Grid.SetRow(element, row);
+        return element;
+    }
+
+    public static T WithGridColumn<T>(this T element, int column) where T : FrameworkElement
+    {
+        Microsoft.UI.Xaml.Controls.Grid.SetColumn(element, column);
+        return element;
+    }
 }

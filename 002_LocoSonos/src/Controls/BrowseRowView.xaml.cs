@@ -7,7 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
-using static LocoSonos.Controls.Ui;
+using static LocoSonos.Ui;
 
 namespace LocoSonos.Controls;
 

@@ -95,7 +95,7 @@ internal sealed class TrayPanel : Window
         {
             var flyout = (MenuFlyout)sleep.Flyout!;
             flyout.Items.Clear();
-            foreach (var item in Views.SleepMenus.Items(vm.SleepActive, vm.SetSleepTimer))
+            foreach (var item in Views.SleepMenus.Items(vm.SleepActive, vm.SetSleepTimer, null))
             {
                 flyout.Items.Add(item);
             }

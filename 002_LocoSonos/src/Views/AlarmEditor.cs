@@ -18,7 +18,7 @@ internal static class AlarmEditor
 		var time = new TimePicker { Header = "Time", Time = TimeSpan.FromMinutes(AlarmTypes.StartMinutes(alarm)), MinuteIncrement = 1 };
 		var rooms = model.HouseholdOfPlayer(alarm.RoomId)?.Rooms() ?? model.ControllableHouseholds.FirstOrDefault()?.Rooms() ?? [];
 		var room = new ComboBox { Header = "Room", MinWidth = 220 };
-		foreach (var item in rooms) room.Items.Add(new ComboBoxItem { Content = item.RoomName, Tag = item.Id });
+		foreach (var player in rooms) room.Items.Add(new ComboBoxItem { Content = player.RoomName, Tag = player.Id });
 		// A room ID not found in the household falls back to the first listed room, or to no
 		// selection when the household has no rooms.
 		room.SelectedItem = room.Items.OfType<ComboBoxItem>().FirstOrDefault(i => (string)i.Tag == alarm.RoomId) ?? room.Items.FirstOrDefault();

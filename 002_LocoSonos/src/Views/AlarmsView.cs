@@ -125,11 +125,11 @@ internal sealed class AlarmsView : UserControl
                 item.Click += (_, _) => action();
                 menu.Items.Add(item);
             }
-            Item("Edit…", () => _ = Edit(alarm));
+            Item("Edit…", () => Edit(alarm));
             // The label reflects the alarm's state when the menu was opened.
-            Item(alarm.Enabled ? "Turn Off" : "Turn On", () => _ = SetEnabled(alarm, !alarm.Enabled));
+            Item(alarm.Enabled ? "Turn Off" : "Turn On", () => SetEnabled(alarm, !alarm.Enabled));
             menu.Items.Add(new MenuFlyoutSeparator());
-            Item("Delete…", () => _ = Delete(alarm));
+            Item("Delete…", () => Delete(alarm));
             // A context menu opened from the keyboard has no pointer position, so it is shown at
             // the list itself.
             if (e.TryGetPosition(list, out var point))

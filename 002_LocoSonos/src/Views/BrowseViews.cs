@@ -180,8 +180,8 @@ internal sealed class PlaylistsView : RouteView
         back.Visibility = play.Visibility = more.Visibility = Ui.Visible(playlist != null);
 
         Body.Content = playlist == null
-            ? new BrowseListView(Model, "SQ:", search: false, onOpen: Open, onDelete: p => ConfirmDelete(p))
-            : new BrowseListView(Model, playlist.Id, search: false, playable: true);
+            ? new BrowseListView(Model, "SQ:", alphabetical: false, onOpen: Open, onDelete: p => ConfirmDelete(p))
+            : new BrowseListView(Model, playlist.Id, alphabetical: false, numbered: true);
     }
 
     private async Task ConfirmDelete(Ffi.Model.BrowseItem playlist)

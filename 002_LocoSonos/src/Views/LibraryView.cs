@@ -121,7 +121,7 @@ internal sealed class LibraryView : UserControl
             false => BrowseUi.Message("\uE8B7", "No music library configured", "No music library configured — add one in the Sonos phone app."),
             true => new BrowseListView(model, current?.Id ?? BrowseTypes.ObjectId(model.LibrarySegment),
                 alphabetical: current is null && BrowseTypes.IsAlphabetical(model.LibrarySegment),
-                groupingHeaders: current?.Kind == ItemKind.Alphabetical,
+                numbered: current?.Kind == ItemKind.Album,
                 item => model.LibraryPath = [.. model.LibraryPath, item])
         };
     }

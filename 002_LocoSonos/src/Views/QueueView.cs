@@ -285,6 +285,19 @@ internal sealed partial class QueueView : UserControl
         }
     }
 
+    /// <summary>The header and the notice over the list, from the list's state.</summary>
+    private void UpdateState()
+    {
+        // Until the first load finishes the spinner stays.
+        if (!list.IsLoaded) return;
+        subtitle.Text = list.Count == 1 ? "1 track" : $"{list.Count} tracks";
+        overlay.Content = list.Count > 0 ? null
+            : BrowseUi.Message("\uE90B", list.Error == null ? "The queue is empty" : "Couldn't load the queue", list.Error);
+        overlay.IsHitTestVisible = list.Count == 0;
+        saveButton.IsEnabled = clearButton.IsEnabled = list.Count > 0;
+        scrollButton.IsEnabled = CurrentIndex < list.Count;
+    }
+
     /// <summary>Fetch the queue again from the start.</summary>
     private void Reload() => list.Reload(100);
 

@@ -95,7 +95,7 @@ internal sealed class SearchResultsView : UserControl {
             sections.Children.Add(new TextBlock { Text = $"Results for “{term}”", Style = (Style)Application.Current.Resources["SubtitleTextBlockStyle"] });
             foreach (var (heading, items) in live.Where(g => g.Items.Count > 0)) {
                 sections.Children.Add(new TextBlock { Text = heading, Style = (Style)Application.Current.Resources["BodyStrongTextBlockStyle"], Margin = new Thickness(0, 10, 0, 0) });
-                var list = BrowseUi.List(grid: false);
+                var list = BrowseUi.List(extended: false);
                 // Each group's list is laid out at full height inside the outer ScrollViewer, so
                 // the pane scrolls as one rather than each list scrolling on its own.
                 ScrollViewer.SetVerticalScrollMode(list, ScrollMode.Disabled);
@@ -107,7 +107,7 @@ internal sealed class SearchResultsView : UserControl {
                 };
                 list.ItemsSource = items;
                 AutomationProperties.SetName(list, heading);
-                BrowseUi.Wire(list, d => d as BrowseItem, Activate, i => LocoSonos.Controls.BrowseMenus.For(model, i, onOpen: () => model.OpenInLibrary(i)));
+                BrowseUi.Wire(list, d => d as BrowseItem, Activate, i => LocoSonos.Controls.BrowseMenus.For(model, i, open: () => model.OpenInLibrary(i)));
                 sections.Children.Add(list);
             }
             // When nothing matches and the index search failed, the message says so; otherwise a
@@ -130,7 +130,7 @@ internal sealed class SearchResultsView : UserControl {
         if (item.Browsable && item.Kind != ItemKind.Track) {
             model.OpenInLibrary(item); // the type's own page, where its actions live
         } else {
-            _ = model.PlayItem(item);
+            model.PlayItem(item);
         }
     }
 }

@@ -18,9 +18,9 @@ internal static class SleepMenus
             yield return Option("Off", () => set(null));
             yield return new MenuFlyoutSeparator();
         }
-        // Presets are in minutes and passed unchanged to set.
+        // Presets are in seconds; set takes minutes.
         foreach (var preset in AlarmTypes.SleepPresets)
-            yield return Option($"{preset} minutes", () => set(preset));
+            yield return Option($"{preset / 60} minutes", () => set(preset / 60));
         // Custom is listed only when the caller supplies its own picker.
         if (custom != null)
             yield return Option("Custom…", custom);
