@@ -38,6 +38,10 @@ pub struct GroupState {
     pub sampled_at_ms: u64,
     pub sleep_remaining_s: Option<u32>,
     pub sleep_sampled_at_ms: u64,
+    /// The room whose input plays when `source` is LineIn or Tv.
+    pub input: Option<String>,
+    /// Changes with every edit of the queue.
+    pub queue_update: u32,
 }
 
 /// A track of an album: `number` counts from 1.
@@ -54,6 +58,8 @@ pub struct Library {
     pub stations: Vec<Station>,
     pub playlists: Vec<Playlist>,
     pub favourites: Vec<Favourite>,
+    /// Changes with every edit of the saved playlists.
+    pub update_id: u32,
 }
 
 #[derive(Clone, Debug)]
@@ -91,6 +97,8 @@ pub struct Station {
 #[derive(Clone, Debug)]
 pub struct Playlist {
     pub id: String,
+    /// The number in its object id, "SQ:<number>".
+    pub number: u32,
     pub title: String,
     pub tracks: Vec<TrackRef>,
 }
@@ -192,7 +200,17 @@ pub fn target_uri(target: &Target) -> String {
 }
 
 impl GroupState {
-    fn solo(player: &str, now: u64) -> Self {
+    /// Plays the queue from the start of `position` (from 1).
+    pub fn play_at(&mut self, position: u32, now: u64) {
+        self.source = SourceKind::Queue;
+        self.station = None;
+        self.current = Some(position);
+        self.position_ms = 0;
+        self.sampled_at_ms = now;
+        self.transport = TransportState::Playing;
+    }
+
+    pub fn solo(player: &str, now: u64) -> Self {
         GroupState {
             members: vec![player.to_string()],
             seq: 1,
@@ -210,6 +228,8 @@ impl GroupState {
             sampled_at_ms: now,
             sleep_remaining_s: None,
             sleep_sampled_at_ms: now,
+            input: None,
+            queue_update: 1,
         }
     }
 }
@@ -268,6 +288,7 @@ impl Home {
                     queue_position: None,
                 })
             }
+            SourceKind::LineIn | SourceKind::Tv => crate::playback::input_now_playing(self, group),
             _ => None,
         }
     }
@@ -296,6 +317,7 @@ impl Home {
         };
         let volume_sum: u32 = members.iter().map(|p| p.volume as u32).sum();
         let count = members.len() as u32;
+        let (sleep_remaining_s, sleep_sampled_at_ms) = group.sleep_at(now);
         Some(Group {
             id: group_id(&coordinator.id, group.seq),
             coordinator_id: coordinator.id.clone(),
@@ -313,8 +335,8 @@ impl Home {
             position_sampled_at_ms: sampled_at,
             group_volume: ((volume_sum + count / 2) / count) as u8,
             group_muted: members.iter().all(|p| p.muted),
-            sleep_timer_remaining_s: group.sleep_remaining_s,
-            sleep_timer_sampled_at_ms: group.sleep_sampled_at_ms,
+            sleep_timer_remaining_s: sleep_remaining_s,
+            sleep_timer_sampled_at_ms: sleep_sampled_at_ms,
             source: group.source,
         })
     }
@@ -466,7 +488,7 @@ fn recurrence(text: &str) -> Option<Recurrence> {
     })
 }
 
-fn is_clock_time(text: &str) -> bool {
+pub fn is_clock_time(text: &str) -> bool {
     let parts: Vec<&str> = text.split(':').collect();
     parts.len() == 3
         && parts
@@ -553,6 +575,7 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                 player.icon = line.take("icon").map(str::to_string);
                 player.volume = line.volume(20)?;
                 player.muted = line.flag("muted");
+                player.online = !line.flag("offline");
                 line.done()?;
                 home.players.push(player);
             }
@@ -660,6 +683,7 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                     .collect::<Result<_, _>>()?;
                 library.playlists.push(Playlist {
                     id: line.fields[0].to_string(),
+                    number: library.playlists.len() as u32 + 1,
                     title: line.fields[1].to_string(),
                     tracks,
                 });

@@ -6,15 +6,17 @@
 //! contract version and checksums, the listener vtable, `core_start`, the core's methods, and
 //! `loco_error_message`.
 
+pub mod content;
 pub mod house;
 pub mod model;
+pub mod playback;
 pub mod wire;
 
 use std::collections::{BTreeMap, HashSet};
 use std::ffi::c_void;
 use std::panic::{catch_unwind, AssertUnwindSafe};
 use std::sync::atomic::{AtomicBool, AtomicPtr, AtomicU64, AtomicUsize, Ordering::SeqCst};
-use std::sync::mpsc::{channel, Receiver, Sender};
+use std::sync::mpsc::{channel, Receiver, RecvTimeoutError, Sender};
 use std::sync::{Arc, Condvar, Mutex, MutexGuard, OnceLock};
 use std::thread::{self, ThreadId};
 use std::time::{Duration, Instant, SystemTime, UNIX_EPOCH};
@@ -446,7 +448,16 @@ impl Core {
     }
 
     fn run(&self, jobs: Receiver<Job>) {
-        while let Ok(job) = jobs.recv() {
+        loop {
+            // A sleep timer that runs out pauses its group; the wait ends when the next one does.
+            let job = match self.sleep_check() {
+                Some(wait) => match jobs.recv_timeout(wait) {
+                    Err(RecvTimeoutError::Timeout) => continue,
+                    job => job.ok(),
+                },
+                None => jobs.recv().ok(),
+            };
+            let Some(job) = job else { break };
             let done = catch_unwind(AssertUnwindSafe(|| match job {
                 Job::Discover => self.discover(),
                 Job::Deliver(events) => events.into_iter().for_each(|e| self.deliver(e)),
@@ -630,10 +641,6 @@ fn quiet<T: Default>(
     })
 }
 
-fn unsupported<T>(feature: &str) -> Result<T, LocoError> {
-    Err(LocoError::Unsupported(feature.to_string()))
-}
-
 #[no_mangle]
 pub extern "C" fn uniffi_loco_core_fn_func_core_start(
     config: RustBuffer,
@@ -738,7 +745,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_art_cache_bytes(
     ptr: u64,
     status: *mut RustCallStatus,
 ) -> u64 {
-    quiet(ptr, status, |_| Ok(0))
+    quiet(ptr, status, |core| Ok(content::art_cache_bytes(core)))
 }
 
 #[no_mangle]
@@ -746,7 +753,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_clear_art_cache(
     ptr: u64,
     status: *mut RustCallStatus,
 ) {
-    quiet(ptr, status, |_| Ok(()))
+    quiet(ptr, status, content::clear_art_cache)
 }
 
 #[no_mangle]
@@ -761,72 +768,99 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_set_internet_art(
     })
 }
 
-/// Methods on a group (a coordinator's player id or a group id) not simulated yet.
-macro_rules! group_methods {
-    ($($name:ident($($arg:ident: $ty:ty),*) => $feature:literal;)*) => {$(
+/// Commands on a group (a coordinator's player id or a group id) or on one player, run by
+/// `playback`.
+macro_rules! commands {
+    ($($name:ident($($arg:ident: $ty:ty),*) => $run:path;)*) => {$(
         #[no_mangle]
-        pub extern "C" fn $name(ptr: u64, group_id: RustBuffer, $($arg: $ty,)* status: *mut RustCallStatus) {
-            let group_id = text(group_id);
-            $(let _ = $arg;)*
+        pub extern "C" fn $name(ptr: u64, id: RustBuffer, $($arg: $ty,)* status: *mut RustCallStatus) {
+            let id = text(id);
             method(ptr, status, |core| {
-                core.state().group_index(&group_id?)?;
-                unsupported($feature)
+                let id = id?;
+                playback::command(core, |state, now| $run(state, &id, $($arg,)* now))
             })
         }
     )*};
 }
 
-group_methods! {
-    uniffi_loco_core_fn_method_lococore_play() => "play";
-    uniffi_loco_core_fn_method_lococore_pause() => "pause";
-    uniffi_loco_core_fn_method_lococore_toggle_play_pause() => "toggle_play_pause";
-    uniffi_loco_core_fn_method_lococore_next() => "next";
-    uniffi_loco_core_fn_method_lococore_previous() => "previous";
-    uniffi_loco_core_fn_method_lococore_seek(position_ms: u64) => "seek";
-    uniffi_loco_core_fn_method_lococore_set_crossfade(on: i8) => "set_crossfade";
-    uniffi_loco_core_fn_method_lococore_set_group_volume(volume: u8) => "set_group_volume";
-    uniffi_loco_core_fn_method_lococore_adjust_group_volume(delta: i8) => "adjust_group_volume";
-    uniffi_loco_core_fn_method_lococore_set_group_mute(muted: i8) => "set_group_mute";
-    uniffi_loco_core_fn_method_lococore_queue_clear() => "queue_clear";
-    uniffi_loco_core_fn_method_lococore_queue_move(from: u32, to: u32) => "queue_move";
-    uniffi_loco_core_fn_method_lococore_queue_play_at(position: u32) => "queue_play_at";
-    uniffi_loco_core_fn_method_lococore_queue_remove(position: u32) => "queue_remove";
-}
-
-/// Methods on one player not simulated yet.
-macro_rules! player_methods {
-    ($($name:ident($($arg:ident: $ty:ty),*) => $feature:literal;)*) => {$(
-        #[no_mangle]
-        pub extern "C" fn $name(ptr: u64, player_id: RustBuffer, $($arg: $ty,)* status: *mut RustCallStatus) {
-            let player_id = text(player_id);
-            $(let _ = $arg;)*
-            method(ptr, status, |core| {
-                core.state().player_index(&player_id?)?;
-                unsupported($feature)
-            })
-        }
-    )*};
-}
-
-player_methods! {
-    uniffi_loco_core_fn_method_lococore_leave() => "leave";
-    uniffi_loco_core_fn_method_lococore_set_player_volume(volume: u8) => "set_player_volume";
-    uniffi_loco_core_fn_method_lococore_set_player_mute(muted: i8) => "set_player_mute";
+commands! {
+    uniffi_loco_core_fn_method_lococore_play() => playback::play;
+    uniffi_loco_core_fn_method_lococore_pause() => playback::pause;
+    uniffi_loco_core_fn_method_lococore_toggle_play_pause() => playback::toggle_play_pause;
+    uniffi_loco_core_fn_method_lococore_next() => playback::next;
+    uniffi_loco_core_fn_method_lococore_previous() => playback::previous;
+    uniffi_loco_core_fn_method_lococore_seek(position_ms: u64) => playback::seek;
+    uniffi_loco_core_fn_method_lococore_set_crossfade(on: i8) => playback::set_crossfade;
+    uniffi_loco_core_fn_method_lococore_set_group_volume(volume: u8) => playback::set_group_volume;
+    uniffi_loco_core_fn_method_lococore_adjust_group_volume(delta: i8) => playback::adjust_group_volume;
+    uniffi_loco_core_fn_method_lococore_set_group_mute(muted: i8) => playback::set_group_mute;
+    uniffi_loco_core_fn_method_lococore_leave() => playback::leave;
+    uniffi_loco_core_fn_method_lococore_set_player_volume(volume: u8) => playback::set_player_volume;
+    uniffi_loco_core_fn_method_lococore_set_player_mute(muted: i8) => playback::set_player_mute;
 }
 
 #[no_mangle]
 pub extern "C" fn uniffi_loco_core_fn_method_lococore_queue(
     ptr: u64,
     group_id: RustBuffer,
-    _start: u32,
-    _count: u32,
+    start: u32,
+    count: u32,
     status: *mut RustCallStatus,
 ) -> RustBuffer {
     let group_id = text(group_id);
     method(ptr, status, |core| {
-        core.state().group_index(&group_id?)?;
-        unsupported("queue")
+        Ok(reply(&content::queue(core, &group_id?, start, count)?))
     })
+}
+
+#[no_mangle]
+pub extern "C" fn uniffi_loco_core_fn_method_lococore_queue_play_at(
+    ptr: u64,
+    group_id: RustBuffer,
+    position: u32,
+    status: *mut RustCallStatus,
+) {
+    let group_id = text(group_id);
+    method(ptr, status, |core| {
+        content::play_at(core, &group_id?, position)
+    })
+}
+
+#[no_mangle]
+pub extern "C" fn uniffi_loco_core_fn_method_lococore_queue_move(
+    ptr: u64,
+    group_id: RustBuffer,
+    from: u32,
+    to: u32,
+    status: *mut RustCallStatus,
+) {
+    let group_id = text(group_id);
+    method(ptr, status, |core| {
+        content::move_track(core, &group_id?, from, to)
+    })
+}
+
+#[no_mangle]
+pub extern "C" fn uniffi_loco_core_fn_method_lococore_queue_remove(
+    ptr: u64,
+    group_id: RustBuffer,
+    position: u32,
+    status: *mut RustCallStatus,
+) {
+    let group_id = text(group_id);
+    method(ptr, status, |core| {
+        content::remove_track(core, &group_id?, position)
+    })
+}
+
+#[no_mangle]
+pub extern "C" fn uniffi_loco_core_fn_method_lococore_queue_clear(
+    ptr: u64,
+    group_id: RustBuffer,
+    status: *mut RustCallStatus,
+) {
+    let group_id = text(group_id);
+    method(ptr, status, |core| content::clear(core, &group_id?))
 }
 
 #[no_mangle]
@@ -837,11 +871,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_queue_save(
     status: *mut RustCallStatus,
 ) {
     let (group_id, title) = (text(group_id), text(title));
-    method(ptr, status, |core| {
-        core.state().group_index(&group_id?)?;
-        title?;
-        unsupported("queue_save")
-    })
+    method(ptr, status, |core| content::save(core, &group_id?, &title?))
 }
 
 #[no_mangle]
@@ -853,9 +883,10 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_set_play_mode(
 ) {
     let (group_id, mode) = (text(group_id), arg::<PlayMode>(mode, "play mode"));
     method(ptr, status, |core| {
-        core.state().group_index(&group_id?)?;
-        mode?;
-        unsupported("set_play_mode")
+        let (group_id, mode) = (group_id?, mode?);
+        playback::command(core, |state, now| {
+            playback::set_play_mode(state, &group_id, mode, now)
+        })
     })
 }
 
@@ -868,9 +899,10 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_set_sleep_timer(
 ) {
     let (group_id, minutes) = (text(group_id), arg::<Option<u32>>(minutes, "sleep timer"));
     method(ptr, status, |core| {
-        core.state().group_index(&group_id?)?;
-        minutes?;
-        unsupported("set_sleep_timer")
+        let (group_id, minutes) = (group_id?, minutes?);
+        playback::command(core, |state, now| {
+            playback::set_sleep_timer(state, &group_id, minutes, now)
+        })
     })
 }
 
@@ -886,10 +918,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_play_item(
     let item = arg::<BrowseItem>(item, "item");
     let action = arg::<PlayAction>(action, "play action");
     method(ptr, status, |core| {
-        core.state().group_index(&group_id?)?;
-        item?;
-        action?;
-        unsupported("play_item")
+        content::play_item(core, &group_id?, &item?, action?)
     })
 }
 
@@ -902,10 +931,10 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_play_line_in(
 ) {
     let (group_id, source) = (text(group_id), text(source_player_id));
     method(ptr, status, |core| {
-        let state = core.state();
-        state.group_index(&group_id?)?;
-        state.player_index(&source?)?;
-        unsupported("play_line_in")
+        let (group_id, source) = (group_id?, source?);
+        playback::command(core, |state, now| {
+            playback::play_input(state, &group_id, &source, SourceKind::LineIn, now)
+        })
     })
 }
 
@@ -918,10 +947,10 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_play_tv(
 ) {
     let (group_id, player_id) = (text(group_id), text(player_id));
     method(ptr, status, |core| {
-        let state = core.state();
-        state.group_index(&group_id?)?;
-        state.player_index(&player_id?)?;
-        unsupported("play_tv")
+        let (group_id, player_id) = (group_id?, player_id?);
+        playback::command(core, |state, now| {
+            playback::play_input(state, &group_id, &player_id, SourceKind::Tv, now)
+        })
     })
 }
 
@@ -934,10 +963,10 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_join(
 ) {
     let (player_id, target) = (text(player_id), text(target_group_id));
     method(ptr, status, |core| {
-        let state = core.state();
-        state.player_index(&player_id?)?;
-        state.group_index(&target?)?;
-        unsupported("join")
+        let (player_id, target) = (player_id?, target?);
+        playback::command(core, |state, now| {
+            playback::join(state, &player_id, &target, now)
+        })
     })
 }
 
@@ -953,12 +982,10 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_set_group_members(
         arg::<Vec<String>>(member_ids, "member ids"),
     );
     method(ptr, status, |core| {
-        let state = core.state();
-        state.player_index(&coordinator?)?;
-        for member in members? {
-            state.player_index(&member)?;
-        }
-        unsupported("set_group_members")
+        let (coordinator, members) = (coordinator?, members?);
+        playback::command(core, |state, now| {
+            playback::set_group_members(state, &coordinator, members, now)
+        })
     })
 }
 
@@ -967,15 +994,14 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_browse(
     ptr: u64,
     household_id: RustBuffer,
     object_id: RustBuffer,
-    _start: u32,
-    _count: u32,
+    start: u32,
+    count: u32,
     status: *mut RustCallStatus,
 ) -> RustBuffer {
     let (household_id, object_id) = (text(household_id), text(object_id));
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        object_id?;
-        unsupported("browse")
+        let page = content::browse(core, &household_id?, &object_id?, start, count)?;
+        Ok(reply(&page))
     })
 }
 
@@ -989,10 +1015,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_browse_letter_index(
 ) -> u32 {
     let (household_id, object_id, letter) = (text(household_id), text(object_id), text(letter));
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        object_id?;
-        letter?;
-        unsupported("browse_letter_index")
+        content::letter_index(core, &household_id?, &object_id?, &letter?)
     })
 }
 
@@ -1005,9 +1028,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_search_library(
 ) -> RustBuffer {
     let (household_id, term) = (text(household_id), text(term));
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        term?;
-        unsupported("search_library")
+        Ok(reply(&content::search(core, &household_id?, &term?)?))
     })
 }
 
@@ -1020,9 +1041,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_delete_playlist(
 ) {
     let (household_id, object_id) = (text(household_id), text(object_id));
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        object_id?;
-        unsupported("delete_playlist")
+        content::delete_playlist(core, &household_id?, &object_id?)
     })
 }
 
@@ -1034,8 +1053,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_alarms(
 ) -> RustBuffer {
     let household_id = text(household_id);
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        unsupported("alarms")
+        Ok(reply(&content::alarms(core, &household_id?)?))
     })
 }
 
@@ -1048,9 +1066,8 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_alarm_upsert(
 ) -> RustBuffer {
     let (household_id, alarm) = (text(household_id), arg::<Alarm>(alarm, "alarm"));
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        alarm?;
-        unsupported("alarm_upsert")
+        let id = content::upsert_alarm(core, &household_id?, alarm?)?;
+        Ok(RustBuffer::from_vec(id.into_bytes()))
     })
 }
 
@@ -1063,9 +1080,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_alarm_delete(
 ) {
     let (household_id, alarm_id) = (text(household_id), text(alarm_id));
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        alarm_id?;
-        unsupported("alarm_delete")
+        content::delete_alarm(core, &household_id?, &alarm_id?)
     })
 }
 
@@ -1077,8 +1092,7 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_speaker_clock(
 ) -> RustBuffer {
     let household_id = text(household_id);
     method(ptr, status, |core| {
-        core.state().home_index(&household_id?)?;
-        unsupported("speaker_clock")
+        Ok(reply(&content::clock(core, &household_id?)?))
     })
 }
 
@@ -1086,13 +1100,12 @@ pub extern "C" fn uniffi_loco_core_fn_method_lococore_speaker_clock(
 pub extern "C" fn uniffi_loco_core_fn_method_lococore_fetch_art(
     ptr: u64,
     art_key: RustBuffer,
-    _max_px: u32,
+    max_px: u32,
     status: *mut RustCallStatus,
 ) -> RustBuffer {
     let art_key = text(art_key);
-    method(ptr, status, |_| {
-        art_key?;
-        unsupported("fetch_art")
+    method(ptr, status, |core| {
+        Ok(reply(&content::fetch_art(core, &art_key?, max_px)?))
     })
 }
 
