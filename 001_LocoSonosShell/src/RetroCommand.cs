@@ -4,7 +4,7 @@ using LocoSonos.Ffi.Model;
 namespace LocoSonos.Shell;
 
 /// <summary>
-/// A decoded message from <c>player.html</c>, including the window / settings commands
+/// A decoded message from <c>index.html</c>, including the window / settings commands
 /// (<c>contextMenu</c>, <c>resize</c>, <c>setAlwaysOnTop</c>, <c>setScale</c>,
 /// <c>addSkin</c>).
 /// </summary>
@@ -57,7 +57,7 @@ public sealed record RetroCommand(string Cmd)
 
             switch (cmd)
             {
-                // player.html to the shell
+                // index.html to the shell
                 // -----------------------------------------------------------------
                 case "ready":
                 case "pause":
