@@ -76,7 +76,7 @@ public sealed class PagedList<T> : ObservableObject, IList, IReadOnlyList<PagedR
         try
         {
             var (items, total) = await fetch(0, count > 0 ? count : PageSize);
-            await OnUi(() =>
+            await ui.RunAsync(() =>
             {
                 if (load != loads) return;
                 requestedPages.Clear();
@@ -87,7 +87,7 @@ public sealed class PagedList<T> : ObservableObject, IList, IReadOnlyList<PagedR
         }
         catch (Exception e)
         {
-            await OnUi(() =>
+            await ui.RunAsync(() =>
             {
                 if (load != loads) return;
                 Error = CoreTypes.UserMessage(e);
@@ -129,7 +129,7 @@ public sealed class PagedList<T> : ObservableObject, IList, IReadOnlyList<PagedR
     {
         if (!requestedPages.Add(start)) return;
         var load = loads;
-        _ = fetch(start, PageSize).ContinueWith(t => OnUi(() =>
+        _ = fetch(start, PageSize).ContinueWith(t => ui.RunAsync(() =>
         {
             // A page of an older load, or one that failed, is dropped; reading its rows asks again.
             if (load != loads) return;
@@ -159,27 +159,6 @@ public sealed class PagedList<T> : ObservableObject, IList, IReadOnlyList<PagedR
     private void Renumber(int from)
     {
         for (var i = from; i < rows.Count; i++) rows[i].Index = i;
-    }
-
-    private Task OnUi(Action action)
-    {
-        if (ui.HasThreadAccess)
-        {
-            action();
-            return Task.CompletedTask;
-        }
-
-        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        if (!ui.TryEnqueue(() =>
-            {
-                try { action(); }
-                finally { done.SetResult(); }
-            }))
-        {
-            done.SetResult();
-        }
-
-        return done.Task;
     }
 
     // ---- IList, as a reorderable ListView uses it -------------------------

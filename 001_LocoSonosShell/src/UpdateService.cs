@@ -173,18 +173,5 @@ public sealed partial class UpdateService : ObservableObject
     /// Run <paramref name="action"/> on the UI thread. Awaitable so a check can't race
     /// its own bookkeeping at the end (<c>LastCheck</c> vs <c>Ready</c>).
     /// </summary>
-    private Task OnUi(Action action)
-    {
-        if (ui.HasThreadAccess)
-        {
-            action();
-            return Task.CompletedTask;
-        }
-        // Continuations run asynchronously, so the awaiting code doesn't resume inside the UI
-        // callback.
-        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        if (!ui.TryEnqueue(() => { action(); done.SetResult(); }))
-            done.SetResult();
-        return done.Task;
-    }
+    private Task OnUi(Action action) => ui.RunAsync(action);
 }
