@@ -293,6 +293,19 @@ impl Home {
         }
     }
 
+    /// Where the group is in its track at `now`: moved on since the sample while playing, and
+    /// never past the track's end.
+    pub fn position_at(&self, group: &GroupState, now: u64) -> u64 {
+        if group.transport != TransportState::Playing {
+            return group.position_ms;
+        }
+        let end = self
+            .now_playing(group)
+            .and_then(|n| n.duration_ms)
+            .unwrap_or(u64::MAX);
+        (group.position_ms + now.saturating_sub(group.sampled_at_ms)).min(end)
+    }
+
     /// A group as the found players show it: unfound members are left out and, if the
     /// coordinator is one of them, the first found member leads.
     pub fn group_view(
@@ -305,14 +318,7 @@ impl Home {
         let coordinator = members.first()?;
         let now_playing = self.now_playing(group);
         let (position_ms, sampled_at) = match group.transport {
-            TransportState::Playing => {
-                let position = group.position_ms + now.saturating_sub(group.sampled_at_ms);
-                let end = now_playing
-                    .as_ref()
-                    .and_then(|n| n.duration_ms)
-                    .unwrap_or(u64::MAX);
-                (position.min(end), now)
-            }
+            TransportState::Playing => (self.position_at(group, now), now),
             _ => (group.position_ms, group.sampled_at_ms),
         };
         let volume_sum: u32 = members.iter().map(|p| p.volume as u32).sum();

@@ -96,15 +96,7 @@ impl Core {
 
 /// Stores the group's position as it is at `now`.
 fn settle(home: &mut Home, g: usize, now: u64) {
-    let group = &home.groups[g];
-    if group.transport == TransportState::Playing {
-        let end = home
-            .now_playing(group)
-            .and_then(|n| n.duration_ms)
-            .unwrap_or(u64::MAX);
-        let position = group.position_ms + now.saturating_sub(group.sampled_at_ms);
-        home.groups[g].position_ms = position.min(end);
-    }
+    home.groups[g].position_ms = home.position_at(&home.groups[g], now);
     home.groups[g].sampled_at_ms = now;
 }
 
