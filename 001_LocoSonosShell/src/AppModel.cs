@@ -417,7 +417,6 @@ public sealed class AppModel : ObservableObject
         Households = [];
         expectations.Clear();
         libraryChecks.Clear();
-        libraryAvailable.Clear();
         if (pending.Count > 0)
         {
             pending.Clear();
@@ -505,10 +504,7 @@ public sealed class AppModel : ObservableObject
                     if (!HoldActive("g:" + g.CoordinatorId)) return g;
                     return FindGroup(g.CoordinatorId) is { } held ? g with { GroupVolume = held.GroupVolume } : g;
                 }).ToArray();
-                // A member's volume the user settled on is kept the same way, as PlayerUpdated does.
-                var players = u.Household.Players.Select(p =>
-                    HoldActive("p:" + p.Id) && FindPlayer(p.Id) is { } held ? p with { Volume = held.Volume, Muted = held.Muted } : p).ToArray();
-                var household = u.Household with { Groups = groups, Players = players };
+                var household = u.Household with { Groups = groups };
                 var existing = Array.FindIndex(households, h => h.Id == household.Id);
                 // A new household is sorted in. An existing one is replaced in place, so its
                 // position does not move while it is being updated.

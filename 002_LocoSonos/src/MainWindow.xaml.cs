@@ -311,8 +311,6 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
     async void RestartToUpdate_Click(object sender, RoutedEventArgs e)
     {
-        // Nothing is shut down unless a downloaded update is there to restart onto.
-        if (updates.State != UpdateState.Ready) return;
         closing = true;
         ticker.Stop();
         // Updates stop before restarting so no check runs while the installer takes over.

@@ -186,9 +186,8 @@ sealed class RetroWindow : Window
     public void SendSkin() =>
         Send(RetroMessage.Skin(Skins.Find(settings.RetroSkin) ?? RetroSkin.Classic));
 
-    // The window is the page's size times the scale times the monitor's DPI factor.
     void SendWindow() => Send(RetroMessage.Window(
-        settings.RetroAlwaysOnTop, EffectiveScale, Dpi));
+        settings.RetroAlwaysOnTop, EffectiveScale, EffectiveScale));
 
     void SendAll()
     {
