@@ -50,20 +50,22 @@ public partial class App : Application
         }
         // retro on launch: skipped under smoke test, which needs the main
         // window open. when retro replaces main, the main window stays hidden
-        if (settings.RetroOnLaunch && !Options.SmokeTest)
+        if ((settings.RetroOnLaunch || Options.Retro) && !Options.SmokeTest)
         {
             window.ToggleRetro(swap: false);
         }
-        // With retro replacing main, the main window is never activated on launch; without
-        // RetroOnLaunch this has no effect.
-        if (settings.RetroOnLaunch && settings.RetroReplacesMain && !Options.SmokeTest)
+        // With retro replacing main, the main window is never activated on launch, so the core is
+        // started here; without RetroOnLaunch or --retro this has no effect.
+        if ((settings.RetroOnLaunch || Options.Retro) && settings.RetroReplacesMain && !Options.SmokeTest)
         {
+            window.StartCore();
             return;
         }
         // background start with a tray icon to live in: open the tray and stay
         // there ahead of the window ever being shown
         if (Options.Background && settings.TrayIcon && (window.Desktop?.TrayShown ?? false))
         {
+            window.StartCore();
             return;
         }
         window.Activate();

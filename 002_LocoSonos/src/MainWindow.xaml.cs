@@ -38,6 +38,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
     bool syncingNav;
     bool showingSettings;
     bool closing;
+    bool started;
     readonly DispatcherTimer toastTimer = new() { Interval = TimeSpan.FromSeconds(4) };
     bool syncingSearch;
     DesktopIntegration? desktop;
@@ -223,17 +224,25 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
     async Task StartAsync()
     {
-        // The firewall note is shown once and saved before the core starts, so discovery begins
-        // after the user has read it; smoke tests skip it.
+        // The firewall note is shown once and saved before the core starts (unless a hidden launch
+        // started it already), so discovery begins after the user has read it; smoke tests skip it.
         if (!App.Options.SmokeTest && !settings.FirewallExplained)
         {
             await Dialogs.ExplainFirewall(Root.XamlRoot);
             settings.FirewallExplained = true;
             settings.Save();
         }
+        StartCore();
+        if (App.Options.SmokeTest) _ = SmokeTest.RunAsync(this, model, App.Options);
+    }
+
+    /// <summary>Starts the core once: from the first Loaded, or at a launch that leaves the window hidden.</summary>
+    internal void StartCore()
+    {
+        if (started) return;
+        started = true;
         Reconnect();
         Log.Info("core started");
-        if (App.Options.SmokeTest) _ = SmokeTest.RunAsync(this, model, App.Options);
     }
 
     CoreConfig Config()

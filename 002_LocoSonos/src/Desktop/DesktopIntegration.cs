@@ -176,7 +176,7 @@ internal sealed class DesktopIntegration : IDisposable
 
         var group = model.FocusedGroup;
         var track = TrackKey.Of(group);
-        if (settings.TrackNotifications
+        if (settings.TrackNotifications && !App.MainWindowActive
             && TrackKey.ShouldNotify(lastTrack, track, group is not null && CoreTypes.IsPlaying(group)))
         {
             Notify(track!.Title, string.Join(" — ", new[] { track.Artist, group!.DisplayName }.Where(s => !string.IsNullOrEmpty(s))));

@@ -20,6 +20,8 @@ internal sealed class SearchResultsView : UserControl {
         HorizontalContentAlignment = HorizontalAlignment.Stretch,
         VerticalContentAlignment = VerticalAlignment.Stretch,
     };
+    // The one ScrollViewer that holds sections: an element can have one parent only.
+    private ScrollViewer? scroller;
     private CancellationTokenSource? pending;
 
     /// <summary>Items shown, across groups.</summary>
@@ -114,7 +116,7 @@ internal sealed class SearchResultsView : UserControl {
             // failed index search just leaves its three groups out.
             body.Content = ResultCount == 0
                 ? BrowseUi.Message("\uE721", $"No results for “{term}”", results == null ? "The music library couldn't be searched." : null)
-                : new ScrollViewer { Content = sections };
+                : scroller ??= new ScrollViewer { Content = sections };
         } catch (TaskCanceledException) {
             // superseded by a newer keystroke
         } finally {

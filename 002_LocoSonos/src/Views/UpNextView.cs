@@ -43,10 +43,8 @@ internal sealed class UpNextView : UserControl
 		panel.Children.Add(rows);
 		Content = panel;
 
-		model.PropertyChanged += OnChanged;
-		model.QueueChanged += OnQueue;
 		// Detached on unload so the model, which outlives this view, stops holding it and
-		// refreshing a hidden control.
+		// refreshing a hidden control; attached again on load, as the view is shown again.
 		Unloaded += (_, _) =>
 		{
 			model.PropertyChanged -= OnChanged;
@@ -54,7 +52,12 @@ internal sealed class UpNextView : UserControl
 		};
 		// Forced on load: the control may have been unloaded while the queue changed, with no
 		// handlers attached to see it.
-		Loaded += (_, _) => _ = Refresh(true);
+		Loaded += (_, _) =>
+		{
+			model.PropertyChanged += OnChanged;
+			model.QueueChanged += OnQueue;
+			_ = Refresh(true);
+		};
 	}
 
 	private void OnChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
