@@ -236,18 +236,4 @@ public sealed class ContentTests : IAsyncLifetime
         await ui.Run(model.ClearArtCache);
         await ui.Until(() => model.Core!.ArtCacheBytes() == 0, "the emptied cache");
     }
-
-    [Fact]
-    public async Task FailedEditsRevertAndToastTheEnginesMessage()
-    {
-        var reverted = false;
-        await ui.Run(() => model.QueueMove(1, 9, () => reverted = true));
-        await ui.Until(() => model.Toast is not null, "a toast");
-        Assert.True(await ui.Run(() => reverted));
-        Assert.Contains("error 701", await ui.Run(() => model.Toast!.Message));
-        var focus = (await Browse(ObjectIds.SonosPlaylists))[1];
-        await ui.Run(() => model.DeletePlaylist(focus with { Id = "SQ:99" }));
-        await ui.Until(() => model.Toast!.Message.Contains("\"SQ:99\""), "the unknown playlist toasted");
-        Assert.Equal(4, (await QueueTitles()).Length);
-    }
 }

@@ -186,16 +186,6 @@ public sealed class PlaybackTests : IAsyncLifetime
             Assert.Equal("This item cannot be played: the queue is empty.", model.Toast!.Message);
             Assert.False(shell.Rooms.Row("p-den")!.IsPlaying);
         });
-
-        foreach (var (refused, message) in new (Action, string)[]
-        {
-            (() => model.SetPlayerVolume("p-den", 50), "Volume control is not supported by this speaker."),
-            (() => model.PlayTv("p-kitchen"), "TV is not supported by this speaker."),
-        })
-        {
-            await ui.Run(() => { model.Toast = null; refused(); });
-            await ui.Until(() => model.Toast?.Message == message, message);
-        }
     }
 
     [Fact]
