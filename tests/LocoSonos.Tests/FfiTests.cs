@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
+using System.Runtime.InteropServices;
 using LocoSonos.Ffi;
 using LocoSonos.Ffi.Model;
+using LocoSonos.Shell;
 using Xunit;
 
 namespace LocoSonos.Tests;
@@ -28,10 +30,16 @@ public sealed class RecordingListener : CoreListener
     }
 }
 
+/// <summary>FfiTests start cores while the household file is named in the process's environment,
+/// so no other test runs beside them.</summary>
+[CollectionDefinition(nameof(FfiTests), DisableParallelization = true)]
+public sealed class FfiTestsCollection;
+
+[Collection(nameof(FfiTests))]
 public sealed class FfiTests
 {
-    internal static CoreConfig Config(bool disableSsdp = false, bool forcePolling = false, params string[] manualIps) =>
-        new(Path.Combine(Path.GetTempPath(), "loco-tests-" + Guid.NewGuid().ToString("N")), manualIps, null,
+    internal static CoreConfig Config(bool disableSsdp = false, bool forcePolling = false) =>
+        new(Path.Combine(Path.GetTempPath(), "loco-tests-" + Guid.NewGuid().ToString("N")), [], null,
             disableSsdp, false, forcePolling, 5000, false);
 
     private static (ILocoCore Core, List<object> Events) Start(CoreConfig config)
@@ -47,63 +55,74 @@ public sealed class FfiTests
         ((IDisposable)core).Dispose();
     }
 
-    [Fact]
-    public void StartReportsTheHouseholdsOfTheDataFileThenReady()
+    private sealed class TestClock : TimeProvider
     {
-        var (core, events) = Start(Config());
-        try
-        {
-            Assert.IsType<CoreStatus.Discovering>(events[0]);
-            var households = Assert.IsType<Household[]>(events[1]);
-            Assert.IsType<CoreStatus.Ready>(events[2]);
-            Assert.Equal(["HH-Birchwood", "HH-Annex", "HH-Lakeside"], households.Select(h => h.Id));
-            Assert.Equal([SonosGen.S2, SonosGen.S2, SonosGen.S1], households.Select(h => h.Generation));
-            var home = households[0];
-            Assert.Equal(["Living Room", "Kitchen", "Bedroom", "Office", "Den"], home.Players.Select(p => p.RoomName));
-            Assert.Equal([["p-living", "p-kitchen"], ["p-office"], ["p-den", "p-bedroom"]], home.Groups.Select(g => g.MemberIds));
-            var playing = home.Groups[0];
-            Assert.Equal((TransportState.Playing, "Salt and Static", 2u), (playing.Transport, playing.NowPlaying!.Title, playing.NowPlaying.QueuePosition));
-            Assert.True(home.Players.Single(p => p.RoomName == "Den").Capabilities.FixedVolume);
-        }
-        finally { Stop(core); }
+        public DateTimeOffset Now { get; set; } = DateTimeOffset.UtcNow;
+        public override DateTimeOffset GetUtcNow() => Now;
+    }
+
+    [DllImport("libc", EntryPoint = "setenv")]
+    private static extern int SetNativeEnvironment(string name, string value, int overwrite);
+
+    /// <summary>Names the household file the stand-in reads at core start; "" names none. Outside
+    /// Windows the runtime keeps its own copy of the environment, so the C library's is set too.</summary>
+    private static void HouseholdFile(string path)
+    {
+        Environment.SetEnvironmentVariable("LOCO_CORE_HOUSEHOLD", path);
+        if (!OperatingSystem.IsWindows()) SetNativeEnvironment("LOCO_CORE_HOUSEHOLD", path, 1);
     }
 
     [Fact]
-    public void ForcePollingSettlesOnPollingFallback()
+    public async Task ForcedPollingShowsPollingAndNoSpeakersShowOnceTheirWaitHasPassed()
     {
-        var (core, events) = Start(Config(forcePolling: true));
-        try { Assert.IsType<CoreStatus.PollingFallback>(events[^1]); }
-        finally { Stop(core); }
+        using var ui = new TestDispatcher();
+        var clock = new TestClock();
+        var model = new AppModel(ui, clock: clock);
+        var shell = await ui.Run(() => new ShellViewModel(model));
+        try
+        {
+            await ui.Run(() => model.Start(Config(forcePolling: true)));
+            await ui.Until(() => shell.Polling && shell.Screen == ShellScreen.Rooms, "the rooms, polled");
+
+            await ui.Run(() => model.Start(Config(disableSsdp: true)));
+            await ui.Until(() => model.Status is CoreStatus.NoSpeakers, "no speakers");
+            await ui.Run(() =>
+            {
+                Assert.Equal(ShellScreen.Discovering, shell.Screen);
+                clock.Now += ShellViewModel.NoSpeakersAfter;
+                shell.Tick();
+                Assert.Equal(ShellScreen.NoSpeakers, shell.Screen);
+            });
+        }
+        finally { await await ui.Run(model.Stop); }
     }
 
     [Fact]
-    public void WithoutSsdpOrManualIpsNoSpeakersAreFound()
+    public async Task AHouseholdFileThatDeniesTheLocalNetworkShowsTheAccessHelp()
     {
-        var (core, events) = Start(Config(disableSsdp: true));
+        using var ui = new TestDispatcher();
+        var model = new AppModel(ui);
+        var shell = await ui.Run(() => new ShellViewModel(model));
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, """
+            local_network denied
+            household HH-Test | S2
+            room p-test | Test Room | Loco Crumblet | LC-120 | 127.0.10.91 | 17.2.1
+            """);
+        HouseholdFile(file);
         try
         {
-            Assert.IsType<CoreStatus.NoSpeakers>(events[^1]);
-            Assert.Empty(core.Snapshot());
+            await ui.Run(() => model.Start(Config()));
+            await ui.Until(() => model.Core is not null, "the core");
         }
-        finally { Stop(core); }
-    }
-
-    [Fact]
-    public void WithoutSsdpOnlyTheRoomAtTheManualIpIsFound()
-    {
-        var all = Start(Config());
-        var office = all.Core.Snapshot().SelectMany(h => h.Players).Single(p => p.RoomName == "Office");
-        Stop(all.Core);
-
-        var (core, events) = Start(Config(disableSsdp: true, manualIps: office.Ip));
-        try
+        finally
         {
-            var household = Assert.Single(Assert.IsType<Household[]>(events[1]));
-            Assert.Equal(office.Id, Assert.Single(household.Players).Id);
-            Assert.Equal([office.Id], Assert.Single(household.Groups).MemberIds);
-            Assert.IsType<CoreStatus.Ready>(events[^1]);
+            HouseholdFile("");
+            File.Delete(file);
         }
-        finally { Stop(core); }
+
+        try { await ui.Until(() => shell.Screen == ShellScreen.LocalNetworkDenied, "the local network access help"); }
+        finally { await await ui.Run(model.Stop); }
     }
 
     [Fact]

@@ -385,8 +385,8 @@ impl<'a> Line<'a> {
     /// follow, and the rest are attributes.
     fn new(number: usize, rest: &'a str, fixed: usize, optional: usize) -> Result<Self, String> {
         let all: Vec<&str> = rest.split('|').map(str::trim).collect();
-        if all.len() < fixed || all.iter().any(|f| f.is_empty()) {
-            return Err(format!("line {number}: {fixed} non-empty fields expected"));
+        if all.len() < fixed {
+            return Err(format!("line {number}: {fixed} fields expected"));
         }
         let positional = all.len().min(fixed + optional);
         let mut line = Line {
@@ -426,11 +426,7 @@ impl<'a> Line<'a> {
     }
 
     fn volume(&mut self, default: u8) -> Result<u8, String> {
-        let volume = self.take_number::<u8>("volume")?.unwrap_or(default);
-        if volume > 100 {
-            return Err(self.err("volume above 100"));
-        }
-        Ok(volume)
+        Ok(self.take_number("volume")?.unwrap_or(default))
     }
 
     fn repeat(&mut self) -> Result<RepeatMode, String> {
@@ -460,14 +456,6 @@ impl<'a> Line<'a> {
             Some(("playlist", id)) => Target::Playlist(id.to_string()),
             _ => return Err(self.err(format!("bad target \"{text}\""))),
         })
-    }
-
-    /// Fails on an attribute nobody asked for.
-    fn done(&self) -> Result<(), String> {
-        match self.attrs.keys().next() {
-            None => Ok(()),
-            Some(key) => Err(self.err(format!("unknown attribute \"{key}\""))),
-        }
     }
 }
 
@@ -502,10 +490,18 @@ pub fn is_clock_time(text: &str) -> bool {
             .all(|p| p.len() == 2 && p.bytes().all(|b| b.is_ascii_digit()))
 }
 
+/// What the household file describes.
+pub struct HouseholdFile {
+    pub homes: Vec<Home>,
+    /// This computer may not reach the local network, so discovery finds nothing.
+    pub local_network_denied: bool,
+}
+
 /// Reads the household file. `now` (ms since the Unix epoch) stamps positions and updates.
-pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
+pub fn parse(text: &str, now: u64) -> Result<HouseholdFile, String> {
     let mut homes: Vec<Home> = Vec::new();
-    let mut programs: Vec<(usize, usize, Target)> = Vec::new();
+    let mut local_network_denied = false;
+    let mut programs: Vec<(usize, Target)> = Vec::new();
     for (index, raw) in text.lines().enumerate() {
         let number = index + 1;
         let text = raw.trim();
@@ -513,6 +509,13 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
             continue;
         }
         let (keyword, rest) = text.split_once(char::is_whitespace).unwrap_or((text, ""));
+        if keyword == "local_network" {
+            match rest.trim() {
+                "denied" => local_network_denied = true,
+                other => return Err(format!("line {number}: bad local_network \"{other}\"")),
+            }
+            continue;
+        }
         if keyword == "household" {
             let mut line = Line::new(number, rest, 2, 0)?;
             let generation = match line.fields[1] {
@@ -521,8 +524,7 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                 other => return Err(line.err(format!("bad generation \"{other}\""))),
             };
             let utc_offset_minutes = line.take_number("utc_offset")?.unwrap_or(0);
-            line.done()?;
-            finish_home(homes.last_mut(), &mut programs, now)?;
+            finish_home(homes.last_mut(), &mut programs, now);
             homes.push(Home {
                 id: line.fields[0].to_string(),
                 generation,
@@ -582,7 +584,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                 player.volume = line.volume(20)?;
                 player.muted = line.flag("muted");
                 player.online = !line.flag("offline");
-                line.done()?;
                 home.players.push(player);
             }
             "group" => {
@@ -605,32 +606,16 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                         .collect::<Result<_, _>>()?;
                 }
                 group.current = line.take_number("track")?;
-                if group
-                    .current
-                    .is_some_and(|c| c == 0 || c as usize > group.queue.len())
-                {
-                    return Err(line.err("track is not a queue position"));
-                }
                 group.position_ms = line.take_number::<u64>("position")?.unwrap_or(0) * 1000;
                 group.crossfade = line.flag("crossfade");
                 group.play_mode = PlayMode {
                     shuffle: line.flag("shuffle"),
                     repeat: line.repeat()?,
                 };
-                line.done()?;
-                for member in &group.members {
-                    if home.player(member).is_none() {
-                        return Err(line.err(format!("no room \"{member}\" in this household")));
-                    }
-                    if home.groups.iter().any(|g| g.members.contains(member)) {
-                        return Err(line.err(format!("room \"{member}\" is already in a group")));
-                    }
-                }
                 home.groups.push(group);
             }
             "artist" => {
                 let line = Line::new(number, rest, 2, 0)?;
-                line.done()?;
                 library.artists.push(Artist {
                     id: line.fields[0].to_string(),
                     name: line.fields[1].to_string(),
@@ -646,10 +631,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                     composer: line.take("composer").map(str::to_string),
                     tracks: Vec::new(),
                 };
-                line.done()?;
-                if library.artist_name(&album.artist).is_none() {
-                    return Err(line.err(format!("no artist \"{}\"", album.artist)));
-                }
                 library.albums.push(album);
             }
             "track" => {
@@ -660,12 +641,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                     artist: line.take("artist").map(str::to_string),
                     composer: line.take("composer").map(str::to_string),
                 };
-                line.done()?;
-                if let Some(artist) = &track.artist {
-                    if library.artist_name(artist).is_none() {
-                        return Err(line.err(format!("no artist \"{artist}\"")));
-                    }
-                }
                 let album = library.albums.iter_mut().find(|a| a.id == line.fields[0]);
                 let album =
                     album.ok_or_else(|| line.err(format!("no album \"{}\"", line.fields[0])))?;
@@ -673,7 +648,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
             }
             "radio" => {
                 let line = Line::new(number, rest, 2, 1)?;
-                line.done()?;
                 library.stations.push(Station {
                     id: line.fields[0].to_string(),
                     title: line.fields[1].to_string(),
@@ -682,7 +656,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
             }
             "playlist" => {
                 let line = Line::new(number, rest, 3, 0)?;
-                line.done()?;
                 let tracks = line.fields[2]
                     .split_whitespace()
                     .map(|t| line.track_ref(t))
@@ -696,7 +669,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
             }
             "favourite" => {
                 let line = Line::new(number, rest, 2, 0)?;
-                line.done()?;
                 let target = line.target(line.fields[1])?;
                 library.favourites.push(Favourite {
                     title: line.fields[0].to_string(),
@@ -706,12 +678,6 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
             "alarm" => {
                 let mut line = Line::new(number, rest, 6, 0)?;
                 let f = line.fields.clone();
-                if home.player(f[1]).is_none() {
-                    return Err(line.err(format!("no room \"{}\" in this household", f[1])));
-                }
-                if !is_clock_time(f[2]) || !is_clock_time(f[3]) {
-                    return Err(line.err("times are HH:MM:SS"));
-                }
                 let recurrence = recurrence(f[4])
                     .ok_or_else(|| line.err(format!("bad recurrence \"{}\"", f[4])))?;
                 let enabled = match f[5] {
@@ -742,61 +708,27 @@ pub fn parse(text: &str, now: u64) -> Result<Vec<Home>, String> {
                     volume: line.volume(20)?,
                     include_linked_zones: line.flag("linked"),
                 };
-                line.done()?;
                 if let Some(target) = program {
-                    programs.push((number, home.alarms.len(), target));
+                    programs.push((home.alarms.len(), target));
                 }
                 home.alarms.push(alarm);
             }
             other => return Err(format!("line {number}: unknown keyword \"{other}\"")),
         }
     }
-    finish_home(homes.last_mut(), &mut programs, now)?;
-    if homes.is_empty() {
-        return Err("no household".to_string());
-    }
-    Ok(homes)
+    finish_home(homes.last_mut(), &mut programs, now);
+    Ok(HouseholdFile {
+        homes,
+        local_network_denied,
+    })
 }
 
-/// Checks that everything a finished household refers to exists, names the alarms' programs and
-/// gives each room left out of every group a group of its own.
-fn finish_home(
-    home: Option<&mut Home>,
-    programs: &mut Vec<(usize, usize, Target)>,
-    now: u64,
-) -> Result<(), String> {
-    let Some(home) = home else { return Ok(()) };
-    let library = &home.library;
-    let missing_track = |r: &TrackRef| library.track(r).is_none();
-    for group in &home.groups {
-        if let Some(r) = group.queue.iter().find(|r| missing_track(r)) {
-            return Err(format!(
-                "household {}: no track {}/{} for a queue",
-                home.id, r.album, r.number
-            ));
-        }
-    }
-    for playlist in &library.playlists {
-        if let Some(r) = playlist.tracks.iter().find(|r| missing_track(r)) {
-            return Err(format!(
-                "household {}: no track {}/{} for playlist {}",
-                home.id, r.album, r.number, playlist.id
-            ));
-        }
-    }
-    for favourite in &library.favourites {
-        if library.target_title(&favourite.target).is_none() {
-            return Err(format!(
-                "household {}: favourite \"{}\" points nowhere",
-                home.id, favourite.title
-            ));
-        }
-    }
-    for (line, alarm, target) in programs.drain(..) {
-        let title = library
-            .target_title(&target)
-            .ok_or_else(|| format!("line {line}: the alarm's program points nowhere"))?;
-        home.alarms[alarm].program_title = Some(title);
+/// Names the alarms' programs of a finished household and gives each room left out of every
+/// group a group of its own.
+fn finish_home(home: Option<&mut Home>, programs: &mut Vec<(usize, Target)>, now: u64) {
+    let Some(home) = home else { return };
+    for (alarm, target) in programs.drain(..) {
+        home.alarms[alarm].program_title = home.library.target_title(&target);
     }
     let ungrouped: Vec<String> = home
         .players
@@ -806,5 +738,4 @@ fn finish_home(
         .collect();
     home.groups
         .extend(ungrouped.iter().map(|p| GroupState::solo(p, now)));
-    Ok(())
 }

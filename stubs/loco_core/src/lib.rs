@@ -19,14 +19,11 @@ use std::sync::atomic::{AtomicBool, AtomicPtr, AtomicU64, AtomicUsize, Ordering:
 use std::sync::mpsc::{channel, Receiver, RecvTimeoutError, Sender};
 use std::sync::{Arc, Condvar, Mutex, MutexGuard, OnceLock};
 use std::thread::{self, ThreadId};
-use std::time::{Duration, Instant, SystemTime, UNIX_EPOCH};
+use std::time::{SystemTime, UNIX_EPOCH};
 
-use house::Home;
+use house::{Home, HouseholdFile};
 use model::*;
-use wire::Wire;
-
-/// How long a search takes before the snapshot is reported.
-const SEARCH_TIME: Duration = Duration::from_millis(120);
+use wire::{Decode, Encode};
 
 // ---- buffers and call statuses ----------------------------------------------------------
 
@@ -66,12 +63,6 @@ impl RustBuffer {
         let capacity = self.capacity as usize;
         unsafe { Vec::from_raw_parts(self.data, (self.len as usize).min(capacity), capacity) }
     }
-}
-
-#[repr(C)]
-pub struct ForeignBytes {
-    pub len: i32,
-    pub data: *const u8,
 }
 
 #[repr(C)]
@@ -125,11 +116,11 @@ fn text(buf: RustBuffer) -> Result<String, LocoError> {
 }
 
 /// A serialized argument.
-fn arg<T: Wire>(buf: RustBuffer, what: &str) -> Result<T, LocoError> {
+fn arg<T: Decode>(buf: RustBuffer, what: &str) -> Result<T, LocoError> {
     wire::decode(&buf.into_vec()).map_err(|e| LocoError::Parse(format!("{what}: {e}")))
 }
 
-fn reply<T: Wire>(value: &T) -> RustBuffer {
+fn reply<T: Encode>(value: &T) -> RustBuffer {
     RustBuffer::from_vec(wire::encode(value))
 }
 
@@ -143,70 +134,26 @@ pub fn now_ms() -> u64 {
         .map_or(0, |d| d.as_millis() as u64)
 }
 
-macro_rules! buffer_functions {
-    ($alloc:ident, $from_bytes:ident, $free:ident, $reserve:ident) => {
-        #[no_mangle]
-        pub extern "C" fn $alloc(size: u64, status: *mut RustCallStatus) -> RustBuffer {
-            guarded(status, || match usize::try_from(size) {
-                Ok(n) if size <= i32::MAX as u64 => Ok(RustBuffer::from_vec(vec![0; n])),
-                _ => Err(Failure::Panic(format!(
-                    "buffer of {size} bytes is too large"
-                ))),
-            })
-        }
-
-        #[no_mangle]
-        pub extern "C" fn $from_bytes(
-            bytes: ForeignBytes,
-            status: *mut RustCallStatus,
-        ) -> RustBuffer {
-            guarded(status, || match usize::try_from(bytes.len) {
-                Ok(0) => Ok(RustBuffer::from_vec(Vec::new())),
-                Ok(n) if !bytes.data.is_null() => Ok(RustBuffer::from_vec(
-                    unsafe { std::slice::from_raw_parts(bytes.data, n) }.to_vec(),
-                )),
-                _ => Err(Failure::Panic("bad foreign bytes".to_string())),
-            })
-        }
-
-        #[no_mangle]
-        pub extern "C" fn $free(buf: RustBuffer, status: *mut RustCallStatus) {
-            guarded(status, || {
-                drop(buf.into_vec());
-                Ok(())
-            })
-        }
-
-        #[no_mangle]
-        pub extern "C" fn $reserve(
-            buf: RustBuffer,
-            additional: u64,
-            status: *mut RustCallStatus,
-        ) -> RustBuffer {
-            guarded(status, || {
-                let mut bytes = buf.into_vec();
-                bytes.reserve(
-                    usize::try_from(additional)
-                        .map_err(|_| Failure::Panic("reserve too large".to_string()))?,
-                );
-                Ok(RustBuffer::from_vec(bytes))
-            })
-        }
-    };
+#[no_mangle]
+pub extern "C" fn ffi_loco_core_rustbuffer_alloc(
+    size: u64,
+    status: *mut RustCallStatus,
+) -> RustBuffer {
+    guarded(status, || match usize::try_from(size) {
+        Ok(n) if size <= i32::MAX as u64 => Ok(RustBuffer::from_vec(vec![0; n])),
+        _ => Err(Failure::Panic(format!(
+            "buffer of {size} bytes is too large"
+        ))),
+    })
 }
 
-buffer_functions!(
-    ffi_loco_core_rustbuffer_alloc,
-    ffi_loco_core_rustbuffer_from_bytes,
-    ffi_loco_core_rustbuffer_free,
-    ffi_loco_core_rustbuffer_reserve
-);
-buffer_functions!(
-    ffi_loco_model_rustbuffer_alloc,
-    ffi_loco_model_rustbuffer_from_bytes,
-    ffi_loco_model_rustbuffer_free,
-    ffi_loco_model_rustbuffer_reserve
-);
+#[no_mangle]
+pub extern "C" fn ffi_loco_core_rustbuffer_free(buf: RustBuffer, status: *mut RustCallStatus) {
+    guarded(status, || {
+        drop(buf.into_vec());
+        Ok(())
+    })
+}
 
 #[no_mangle]
 pub extern "C" fn ffi_loco_core_uniffi_contract_version() -> u32 {
@@ -399,6 +346,8 @@ enum Job {
 
 pub struct Core {
     pub config: CoreConfig,
+    /// The household file says this computer may not reach the local network.
+    local_network_denied: bool,
     listener: u64,
     state: Mutex<State>,
     /// Signalled when `calling` or `stopped` changes.
@@ -412,11 +361,11 @@ pub struct Core {
 impl Core {
     fn start(config: CoreConfig, listener: u64) -> Result<u64, LocoError> {
         let now = now_ms();
-        let homes = load_homes(now)?;
+        let file = load_household_file(now)?;
         let (sender, receiver) = channel();
         let core = Arc::new(Core {
             state: Mutex::new(State {
-                homes,
+                homes: file.homes,
                 found: HashSet::new(),
                 focus: None,
                 internet_art: config.internet_art,
@@ -424,6 +373,7 @@ impl Core {
                 calling: false,
             }),
             config,
+            local_network_denied: file.local_network_denied,
             listener,
             changed: Condvar::new(),
             jobs: Mutex::new(Some(sender)),
@@ -472,28 +422,23 @@ impl Core {
         lock(&self.state)
     }
 
-    /// Searches again: Discovering, then the snapshot, then Ready, PollingFallback or NoSpeakers.
+    /// Searches again: Discovering, then the snapshot, then Ready, PollingFallback or NoSpeakers;
+    /// NetworkError with nothing found when the household file denies local network access.
     fn discover(&self) {
         self.deliver(Event::status(CoreStatus::Discovering));
-        let deadline = Instant::now() + SEARCH_TIME;
         let mut state = self.state();
-        loop {
-            if state.stopped {
-                return;
-            }
-            let left = deadline.saturating_duration_since(Instant::now());
-            if left.is_zero() {
-                break;
-            }
-            state = self
-                .changed
-                .wait_timeout(state, left)
-                .unwrap_or_else(|e| e.into_inner())
-                .0;
-        }
-        state.found = house::discover(&state.homes, &self.config);
+        state.found = if self.local_network_denied {
+            HashSet::new()
+        } else {
+            house::discover(&state.homes, &self.config)
+        };
         let households = state.households(now_ms());
-        let status = if households.is_empty() {
+        let status = if self.local_network_denied {
+            CoreStatus::NetworkError {
+                message: "This computer may not reach the local network.".to_string(),
+                local_network_denied: true,
+            }
+        } else if households.is_empty() {
             CoreStatus::NoSpeakers
         } else if self.config.force_polling {
             CoreStatus::PollingFallback
@@ -567,7 +512,7 @@ impl Core {
     }
 }
 
-fn load_homes(now: u64) -> Result<Vec<Home>, LocoError> {
+fn load_household_file(now: u64) -> Result<HouseholdFile, LocoError> {
     match std::env::var("LOCO_CORE_HOUSEHOLD") {
         Ok(path) if !path.trim().is_empty() => {
             let text = std::fs::read_to_string(&path)

@@ -1,7 +1,7 @@
 //! The records, enums and errors that cross the boundary, each with its wire form. Field order is
 //! the order of the bindings' converters.
 
-use crate::wire::{Reader, Wire, Writer};
+use crate::wire::{Decode, Encode, Reader, Writer};
 
 /// A record: fields written and read in declaration order.
 macro_rules! record {
@@ -9,10 +9,13 @@ macro_rules! record {
         #[derive(Clone, Debug, PartialEq)]
         pub struct $name { $(pub $field: $ty),* }
 
-        impl Wire for $name {
+        impl Encode for $name {
             fn write(&self, w: &mut Writer) {
                 $(self.$field.write(w);)*
             }
+        }
+
+        impl Decode for $name {
             fn read(r: &mut Reader) -> Result<Self, String> {
                 Ok($name { $($field: <$ty>::read(r)?),* })
             }
@@ -26,10 +29,13 @@ macro_rules! tags {
         #[derive(Clone, Copy, Debug, PartialEq, Eq)]
         pub enum $name { $($variant),* }
 
-        impl Wire for $name {
+        impl Encode for $name {
             fn write(&self, w: &mut Writer) {
                 (*self as i32 + 1).write(w);
             }
+        }
+
+        impl Decode for $name {
             fn read(r: &mut Reader) -> Result<Self, String> {
                 const ALL: &[$name] = &[$($name::$variant),*];
                 let tag = r.i32()?;
@@ -218,7 +224,7 @@ pub enum Recurrence {
     Custom(Vec<Weekday>),
 }
 
-impl Wire for Recurrence {
+impl Encode for Recurrence {
     fn write(&self, w: &mut Writer) {
         match self {
             Recurrence::Once => 1i32.write(w),
@@ -231,13 +237,16 @@ impl Wire for Recurrence {
             }
         }
     }
+}
+
+impl Decode for Recurrence {
     fn read(r: &mut Reader) -> Result<Self, String> {
         Ok(match r.i32()? {
             1 => Recurrence::Once,
             2 => Recurrence::Daily,
             3 => Recurrence::Weekdays,
             4 => Recurrence::Weekends,
-            5 => Recurrence::Custom(Wire::read(r)?),
+            5 => Recurrence::Custom(Decode::read(r)?),
             t => return Err(format!("bad Recurrence tag {t}")),
         })
     }
@@ -255,7 +264,7 @@ pub enum CoreStatus {
     },
 }
 
-impl Wire for CoreStatus {
+impl Encode for CoreStatus {
     fn write(&self, w: &mut Writer) {
         match self {
             CoreStatus::Discovering => 1i32.write(w),
@@ -272,19 +281,6 @@ impl Wire for CoreStatus {
             }
         }
     }
-    fn read(r: &mut Reader) -> Result<Self, String> {
-        Ok(match r.i32()? {
-            1 => CoreStatus::Discovering,
-            2 => CoreStatus::Ready,
-            3 => CoreStatus::PollingFallback,
-            4 => CoreStatus::NoSpeakers,
-            5 => CoreStatus::NetworkError {
-                message: Wire::read(r)?,
-                local_network_denied: Wire::read(r)?,
-            },
-            t => return Err(format!("bad CoreStatus tag {t}")),
-        })
-    }
 }
 
 #[derive(Clone, Debug, PartialEq)]
@@ -298,7 +294,7 @@ pub enum StateDelta {
     AlarmsChanged(String),
 }
 
-impl Wire for StateDelta {
+impl Encode for StateDelta {
     fn write(&self, w: &mut Writer) {
         match self {
             StateDelta::HouseholdUpdated(h) => {
@@ -335,18 +331,6 @@ impl Wire for StateDelta {
             }
         }
     }
-    fn read(r: &mut Reader) -> Result<Self, String> {
-        Ok(match r.i32()? {
-            1 => StateDelta::HouseholdUpdated(Wire::read(r)?),
-            2 => StateDelta::HouseholdRemoved(Wire::read(r)?),
-            3 => StateDelta::GroupUpdated(Wire::read(r)?, Wire::read(r)?),
-            4 => StateDelta::PlayerUpdated(Wire::read(r)?, Wire::read(r)?),
-            5 => StateDelta::QueueChanged(Wire::read(r)?, Wire::read(r)?),
-            6 => StateDelta::ContentChanged(Wire::read(r)?, Wire::read(r)?),
-            7 => StateDelta::AlarmsChanged(Wire::read(r)?),
-            t => return Err(format!("bad StateDelta tag {t}")),
-        })
-    }
 }
 
 #[derive(Clone, Debug, PartialEq)]
@@ -362,7 +346,7 @@ pub enum LocoError {
     NotPlayable(String),
 }
 
-impl Wire for LocoError {
+impl Encode for LocoError {
     fn write(&self, w: &mut Writer) {
         match self {
             LocoError::Timeout => 1i32.write(w),
@@ -398,17 +382,20 @@ impl Wire for LocoError {
             }
         }
     }
+}
+
+impl Decode for LocoError {
     fn read(r: &mut Reader) -> Result<Self, String> {
         Ok(match r.i32()? {
             1 => LocoError::Timeout,
-            2 => LocoError::Unreachable(Wire::read(r)?),
-            3 => LocoError::UpnpFault(Wire::read(r)?, Wire::read(r)?),
+            2 => LocoError::Unreachable(Decode::read(r)?),
+            3 => LocoError::UpnpFault(Decode::read(r)?, Decode::read(r)?),
             4 => LocoError::NotCoordinator,
-            5 => LocoError::Unsupported(Wire::read(r)?),
-            6 => LocoError::Parse(Wire::read(r)?),
-            7 => LocoError::Io(Wire::read(r)?),
-            8 => LocoError::NotFound(Wire::read(r)?),
-            9 => LocoError::NotPlayable(Wire::read(r)?),
+            5 => LocoError::Unsupported(Decode::read(r)?),
+            6 => LocoError::Parse(Decode::read(r)?),
+            7 => LocoError::Io(Decode::read(r)?),
+            8 => LocoError::NotFound(Decode::read(r)?),
+            9 => LocoError::NotPlayable(Decode::read(r)?),
             t => return Err(format!("bad LocoError tag {t}")),
         })
     }

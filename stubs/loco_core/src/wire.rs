@@ -58,21 +58,25 @@ impl<'a> Reader<'a> {
     }
 }
 
-/// A value with a wire form. `read` is the inverse of `write`.
-pub trait Wire: Sized {
+/// A value with a wire form.
+pub trait Encode {
     fn write(&self, w: &mut Writer);
+}
+
+/// A value that is also read from its wire form: `read` is the inverse of `write`.
+pub trait Decode: Encode + Sized {
     fn read(r: &mut Reader) -> Result<Self, String>;
 }
 
 /// Encodes one value into a fresh byte vector.
-pub fn encode<T: Wire>(value: &T) -> Vec<u8> {
+pub fn encode<T: Encode>(value: &T) -> Vec<u8> {
     let mut w = Writer::default();
     value.write(&mut w);
     w.0
 }
 
 /// Decodes one value that must fill `bytes` exactly.
-pub fn decode<T: Wire>(bytes: &[u8]) -> Result<T, String> {
+pub fn decode<T: Decode>(bytes: &[u8]) -> Result<T, String> {
     let mut r = Reader::new(bytes);
     let value = T::read(&mut r)?;
     r.finish()?;
@@ -81,22 +85,28 @@ pub fn decode<T: Wire>(bytes: &[u8]) -> Result<T, String> {
 
 macro_rules! number {
     ($($t:ty),*) => {$(
-        impl Wire for $t {
+        impl Encode for $t {
             fn write(&self, w: &mut Writer) {
                 w.0.extend_from_slice(&self.to_be_bytes());
             }
+        }
+
+        impl Decode for $t {
             fn read(r: &mut Reader) -> Result<Self, String> {
                 Ok(<$t>::from_be_bytes(r.array()?))
             }
         }
     )*};
 }
-number!(u8, i8, u16, i16, u32, i32, u64, i64);
+number!(u8, u32, i32, u64);
 
-impl Wire for bool {
+impl Encode for bool {
     fn write(&self, w: &mut Writer) {
         w.0.push(*self as u8);
     }
+}
+
+impl Decode for bool {
     fn read(r: &mut Reader) -> Result<Self, String> {
         match r.u8()? {
             0 => Ok(false),
@@ -106,18 +116,21 @@ impl Wire for bool {
     }
 }
 
-impl Wire for String {
+impl Encode for String {
     fn write(&self, w: &mut Writer) {
         (self.len() as i32).write(w);
         w.0.extend_from_slice(self.as_bytes());
     }
+}
+
+impl Decode for String {
     fn read(r: &mut Reader) -> Result<Self, String> {
         let n = r.length()?;
         String::from_utf8(r.take(n)?.to_vec()).map_err(|_| "string is not UTF-8".to_string())
     }
 }
 
-impl<T: Wire> Wire for Option<T> {
+impl<T: Encode> Encode for Option<T> {
     fn write(&self, w: &mut Writer) {
         match self {
             None => w.0.push(0),
@@ -127,6 +140,9 @@ impl<T: Wire> Wire for Option<T> {
             }
         }
     }
+}
+
+impl<T: Decode> Decode for Option<T> {
     fn read(r: &mut Reader) -> Result<Self, String> {
         match r.u8()? {
             0 => Ok(None),
@@ -136,13 +152,16 @@ impl<T: Wire> Wire for Option<T> {
     }
 }
 
-impl<T: Wire> Wire for Vec<T> {
+impl<T: Encode> Encode for Vec<T> {
     fn write(&self, w: &mut Writer) {
         (self.len() as i32).write(w);
         for item in self {
             item.write(w);
         }
     }
+}
+
+impl<T: Decode> Decode for Vec<T> {
     fn read(r: &mut Reader) -> Result<Self, String> {
         let n = r.length()?;
         let mut items = Vec::with_capacity(n.min(1024));
