@@ -7,7 +7,7 @@ const post = message => view.postMessage(message);
 // What the shell last said; the smoke test reads it as webamp.store.getState().loco.
 const loco = { nowPlaying: null, rooms: [], focused: null, group: null, scale: 1, alwaysOnTop: false };
 const roomsEl = document.getElementById('rooms');
-let dragged = false;
+let dragged = 0, resizing = false;
 
 // Webamp's media, silent: no audio element, nothing loaded, no events.
 class Silent {
@@ -49,10 +49,14 @@ const commands = api => next => action => {
       return post({ cmd: 'setPlayMode', shuffle: media.shuffle, repeat: media.repeat ? 'Off' : 'All' });
     case 'TOGGLE_DOUBLESIZE_MODE':
       return post({ cmd: 'setScale', value: loco.scale > 1 ? 1 : 2 });
-    case 'DRAG_SELECTED':
-      // Shown now, sent as moves when the mouse is released.
-      dragged = true;
-      break;
+    case 'DRAG_SELECTED': {
+      // Shown now, sent as moves when the mouse is released. Webamp counts rows in zoomed pixels,
+      // so its offsets are summed and divided by the scale.
+      const rows = n => Math.floor(n / loco.scale);
+      const by = rows(dragged += action.offset) - rows(dragged - action.offset);
+      if (by) next({ ...action, offset: by });
+      return;
+    }
   }
   return next(action);
 };
@@ -183,9 +187,15 @@ addEventListener('mousedown', e => {
   e.stopPropagation();
   post({ cmd: 'windowDrag' });
 }, true);
+// Webamp's resize corners step by the mouse's move in zoomed pixels, so while one is held they get
+// the mouse in CSS pixels.
+for (const type of ['mousedown', 'mousemove']) addEventListener(type, e => {
+  if (type === 'mousedown') resizing = /resize-target$/.test(e.target.id);
+  if (resizing) for (const k of ['clientX', 'clientY']) Object.defineProperty(e, k, { value: e[k] / loco.scale });
+}, true);
 addEventListener('mouseup', () => {
   if (!dragged) return;
-  dragged = false;
+  dragged = 0;
   const { trackOrder, selectedTracks } = store.getState().playlist;
   const ids = [...selectedTracks].sort((a, b) => a - b);
   const by = trackOrder.indexOf(ids[0]) + 1 - ids[0];
