@@ -187,6 +187,8 @@ public sealed class FocusedGroupViewModel : ObservableObject
                 Title = "Nothing playing";
                 Artist = Album = Station = ArtKey = null;
                 Members.Clear();
+                // The sleep text and position are reset at once, as after the update below.
+                Tick();
                 return;
             }
 
