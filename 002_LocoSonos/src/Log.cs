@@ -38,6 +38,6 @@ internal static class Log
             }
         }
         // A failed log write must never take the app down, and the log file is not the user's data either.
-        catch (System.IO.IOException) { }
+        catch (System.Exception e) when (e is System.IO.IOException or System.UnauthorizedAccessException) { }
     }
 }

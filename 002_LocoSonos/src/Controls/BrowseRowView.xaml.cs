@@ -86,6 +86,7 @@ public sealed class BrowseRowView : UserControl
 			// Clearing the key drops any picture from the previous item on a recycled view.
 			art.ArtKey = null;
 			chevron.Visibility = Visibility.Collapsed;
+			Opacity = 1;
 			AutomationProperties.SetName(this, "Loading");
 			return;
 		}

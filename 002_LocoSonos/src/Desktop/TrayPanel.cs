@@ -251,7 +251,8 @@ internal sealed class TrayPanel : Window
         syncing = true;
         var hasGroup = vm.HasGroup;
         nowPlaying.Visibility = Ui.Visible(hasGroup);
-        rooms.Visibility = Ui.Visible(hasGroup);
+        // Shown whenever there are rooms, so one can be chosen while none is.
+        rooms.Visibility = Ui.Visible(model.OrderedGroups.Count > 0);
         sleep.Visibility = Ui.Visible(hasGroup);
         empty.Visibility = Ui.Visible(!hasGroup);
         // Groups known but none selected means the user must pick one; no groups yet means

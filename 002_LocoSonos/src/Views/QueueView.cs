@@ -201,15 +201,13 @@ internal sealed partial class QueueView : UserControl
         // changes.
         overlay.Content = BrowseUi.Loading();
         list.PropertyChanged += (_, _) => UpdateState();
-        model.PropertyChanged += OnModelChanged;
 
-        // The queue-changed handler is attached on load and detached on unload, so a view that is
-        // shown again resubscribes. The model property handler is attached once in the constructor
-        // but detached on unload, so after a reload of this same instance the highlight no longer
-        // follows playback.
+        // The model handlers are attached on load and detached on unload, so a view that is shown
+        // again resubscribes.
         Loaded += async (_, _) =>
         {
             model.QueueChanged += OnQueueChanged;
+            model.PropertyChanged += OnModelChanged;
             // Loads the first 100 rows; further pages are left to the list.
             await list.Load(100);
             UpdateState();

@@ -21,6 +21,8 @@ internal sealed class UpNextView : UserControl
 	// Keyed on group + position + source: a track change or a reorder refetches, a status poll
 	// doesn't, and leaving the queue source clears the list rather than showing stale titles.
 	private string? key;
+	// Counts the refreshes that got past the key check; only the latest may draw its page.
+	private int refreshes;
 
 	public UpNextView(AppModel model)
 	{
@@ -95,6 +97,7 @@ internal sealed class UpNextView : UserControl
 		// The key is set before the await so a later call sees it and a duplicate non-forced call
 		// returns early.
 		key = next;
+		var refresh = ++refreshes;
 		// Clearing first means a non-queue source or a failed fetch leaves no titles from the
 		// previous track or group.
 		rows.Children.Clear();
@@ -120,8 +123,9 @@ internal sealed class UpNextView : UserControl
 
 		// The fetch awaited, so the focused group, position or source may have moved on; a newer
 		// Refresh has already set a different key, and drawing this page would put one group's
-		// tracks under another's state.
-		if (key != next || page is null)
+		// tracks under another's state. A newer forced Refresh with the same key draws its own page,
+		// so this one would show every track twice.
+		if (key != next || refresh != refreshes || page is null)
 		{
 			return;
 		}
