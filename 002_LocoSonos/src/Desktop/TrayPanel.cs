@@ -250,14 +250,15 @@ internal sealed class TrayPanel : Window
         // as user input.
         syncing = true;
         var hasGroup = vm.HasGroup;
+        var hasRooms = model.OrderedGroups.Count > 0;
         nowPlaying.Visibility = Ui.Visible(hasGroup);
         // Shown whenever there are rooms, so one can be chosen while none is.
-        rooms.Visibility = Ui.Visible(model.OrderedGroups.Count > 0);
+        rooms.Visibility = Ui.Visible(hasRooms);
         sleep.Visibility = Ui.Visible(hasGroup);
         empty.Visibility = Ui.Visible(!hasGroup);
         // Groups known but none selected means the user must pick one; no groups yet means
         // discovery is still running.
-        empty.Text = model.OrderedGroups.Count > 0 ? "Choose a room" : "Looking for speakers…";
+        empty.Text = hasRooms ? "Choose a room" : "Looking for speakers…";
 
         art.ArtKey = vm.ArtKey;
         art.SourceKind = vm.Source;

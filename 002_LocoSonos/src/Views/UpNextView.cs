@@ -121,11 +121,10 @@ internal sealed class UpNextView : UserControl
 			return;
 		}
 
-		// The fetch awaited, so the focused group, position or source may have moved on; a newer
-		// Refresh has already set a different key, and drawing this page would put one group's
-		// tracks under another's state. A newer forced Refresh with the same key draws its own page,
-		// so this one would show every track twice.
-		if (key != next || refresh != refreshes || page is null)
+		// The fetch awaited, so a newer Refresh may have started: with a different key, drawing this
+		// page would put one group's tracks under another's state; with the same key, it draws its
+		// own page and this one would show every track twice.
+		if (refresh != refreshes || page is null)
 		{
 			return;
 		}
