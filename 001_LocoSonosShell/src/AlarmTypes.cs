@@ -21,7 +21,7 @@ public static class AlarmTypes
 		if (g.SleepTimerRemainingS is not { } reported) return null;
 		// A sample time ahead of the clock counts as no elapsed time, so the unsigned subtraction
 		// cannot wrap.
-		var elapsedS = nowMs > g.SleepTimerSampledAtMs ? (ulong)((nowMs - g.SleepTimerSampledAtMs) / 1000) : 0;
+		var elapsedS = nowMs > g.SleepTimerSampledAtMs ? (nowMs - g.SleepTimerSampledAtMs) / 1000 : 0;
 		// Clamping to the reported value stops at zero: 120 s reported, 150 s elapsed shows 0.
 		return reported - (uint)Math.Min(reported, elapsedS);
 	}

@@ -195,7 +195,7 @@ public sealed class AppModel : ObservableObject
 
     /// <summary>null = the library check hasn't been (successfully) done yet.</summary>
     public bool? FocusedLibraryAvailable =>
-        BrowseHouseholdId is { } cached && libraryAvailable.TryGetValue(cached, out var flag)
+        BrowseHouseholdId is { } hid && libraryAvailable.TryGetValue(hid, out var flag)
             ? flag
             : null;
 
@@ -286,8 +286,7 @@ public sealed class AppModel : ObservableObject
     public void DeletePlaylist(BrowseItem playlist, Action? revert = null)
     {
         if (BrowseHouseholdId is not { } hid) return;
-        var oid = playlist.Id;
-        Perform(revert, c => c.DeletePlaylist(hid, oid));
+        Perform(revert, c => c.DeletePlaylist(hid, playlist.Id));
     }
 
     // ---- targeting --------------------------------------------------------
@@ -372,8 +371,7 @@ public sealed class AppModel : ObservableObject
             if (gen == generation) Handle(e);
         });
         commands = new CommandQueue();
-        var factory = coreFactory;
-        _ = Task.Run(() => factory(config, bridge))
+        _ = Task.Run(() => coreFactory(config, bridge))
             .ContinueWith(t => ui.TryEnqueue(() =>
             {
                 if (t.IsFaulted)
@@ -1128,9 +1126,7 @@ public sealed class AppModel : ObservableObject
             return [];
         }
 
-        var candidates = new List<Player>();
-        candidates.AddRange(CoreTypes.Rooms(household).Where(p => p.Capabilities.LineIn));
-        return [.. candidates];
+        return [.. CoreTypes.Rooms(household).Where(p => p.Capabilities.LineIn)];
     }
 
     public IReadOnlyList<Player> TvPlayers(Group group) =>

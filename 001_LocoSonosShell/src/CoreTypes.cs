@@ -55,7 +55,7 @@ public static class CoreTypes
         // Adds the time elapsed since the sample; a clock behind the sample adds nothing. Example:
         // 30000 sampled at 1000, now 4500, gives 33500.
         var position = g.PositionMs + (nowMs > g.PositionSampledAtMs
-            ? (ulong)(nowMs - g.PositionSampledAtMs) : 0UL);
+            ? nowMs - g.PositionSampledAtMs : 0UL);
         // With no known duration the extrapolated value is returned unclamped.
         return g.NowPlaying?.DurationMs is { } duration ? Math.Min(position, duration) : position;
     }

@@ -34,8 +34,8 @@ public sealed record Shortcut(uint Key, HotkeyModifiers Modifiers)
     /// </summary>
     public static string KeyName(uint vk) => vk switch
     {
-        >= 0x30 and <= 0x39 => ((char)(byte)vk).ToString(), // 0-9
-        >= 0x41 and <= 0x5A => ((char)(byte)vk).ToString(), // A-Z
+        >= 0x30 and <= 0x39 => ((char)vk).ToString(), // 0-9
+        >= 0x41 and <= 0x5A => ((char)vk).ToString(), // A-Z
         VkSpace => "Space",
         VkLeft => "Left",
         VkRight => "Right",
