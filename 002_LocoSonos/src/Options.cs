@@ -7,7 +7,7 @@ namespace LocoSonos;
 ///   --smoke-test                     run headless: discover, snapshot, exit with code 1 on no devices
 ///   --log &lt;path&gt;                      write log here (overrides the default location)
 ///   --screenshot &lt;path&gt;                when running the window, save a PNG of it after it has been laid out
-///   --group-room &lt;name&gt;                for --smoke-test only: exercise RegroupGroup on this room, then restore
+///   --group-room &lt;name&gt;                for --smoke-test only: join this room to another and leave again
 ///   --play-room &lt;name&gt;                 for --smoke-test only: exercise Play/Pause/Stop on this room (Spotify or a stream),
 ///                                         then restore what was playing
 ///   --watch-room &lt;name&gt; [--watch-s n]  for --smoke-test only: poll this room's state for n seconds (default 20)
@@ -16,17 +16,16 @@ namespace LocoSonos;
 ///   --no-ssdp                         skip SSDP; use --manual-ips only
 ///   --force-polling                   for --smoke-test only: skip the UPnP event subscriber, poll instead
 ///   --browse [--search &lt;term&gt;]         for --smoke-test only: exercise ContentDirectory Browse -- the browseable-room
-///                                         path (Phase 4.5a) or Search, which scans every room (Phase 4.5b)
+///                                         path or Search, which scans every room
 ///   --content-room &lt;name&gt; [--station &lt;name&gt;] [--album-search &lt;term&gt;]
-///                                     for --smoke-test only: Phase 4.5c favourites management; optional priority-6
+///                                     for --smoke-test only: favourites management; the optional
 ///                                     station smoke and album Search must be requested explicitly
-///   --phase6-room &lt;name&gt;              for --smoke-test only: selected-room priority 6/7 playback smoke
+///   --phase6-room &lt;name&gt;              for --smoke-test only: alarms, sleep timer and line-in on this room
 ///   --phase7-room &lt;name&gt;              for --smoke-test only: indexed queue/seek/position smoke
 ///   --background                      start hidden to tray
-///   --retro                           start with the E03 CRT People player shown
+///   --retro                           start with the retro player shown
 ///   --retro-room &lt;name&gt;                for --smoke-test only: exercise the retro player state core (browse/play)
-///   --retro-view &lt;Player|People|Search|Moonsic|Settings&gt;
-///                                     for --smoke-test only: verify the retro nav SurfaceView switch state
+///   --retro-view &lt;name&gt;                for --smoke-test only: focus this room before the retro player opens
 ///   --update-url &lt;url&gt;                 validate and stage this release manifest
 ///   --update-now                      install staged update; otherwise restart onto it
 ///   --launch-check                    test public hosted update.json during startup
@@ -48,13 +47,13 @@ public sealed record Options(
     string? ContentRoom,
     string? Station,
     string? AlbumSearch,
-    string? Phase6Room,
-    string? Phase7Room,
+    string? AlarmsRoom,
+    string? QueueRoom,
     bool Background,
-    bool Retro = false,   // E03: start with the retro player shown
-    string? RetroRoom = null,   // E03: --smoke-test only -- exercise the retro player state core
-    string? RetroView = null,   // E03: --smoke-test only -- verify retro SurfaceView layer switching
-    string? UpdateUrl = null,   // E08: --smoke-test updater contract
+    bool Retro = false,   // start with the retro player shown
+    string? RetroRoom = null,   // --smoke-test only -- exercise the retro player state core
+    string? RetroView = null,   // --smoke-test only -- focus this room before the retro player opens
+    string? UpdateUrl = null,   // --smoke-test updater contract
     bool UpdateNow = false,
     bool LaunchCheck = false)
 {
@@ -94,8 +93,8 @@ public sealed record Options(
             ContentRoom: Value("--content-room"),
             Station: Value("--station"),
             AlbumSearch: Value("--album-search"),
-            Phase6Room: Value("--phase6-room"),
-            Phase7Room: Value("--phase7-room"),
+            AlarmsRoom: Value("--phase6-room"),
+            QueueRoom: Value("--phase7-room"),
             Background: argv.Contains("--background"),
             Retro: argv.Contains("--retro"),
             RetroRoom: Value("--retro-room"),

@@ -167,7 +167,7 @@ internal static partial class SmokeTest
         // only then.
         if (o.ForcePolling) await BannerLayout(window);
 
-        // Watch the core for WATCH_SECONDS and fail on nothing; the change log is the evidence.
+        // Watch the core for WatchSeconds and fail on nothing; the change log is the evidence.
         var watchRoom = o.WatchRoom;
         if (watchRoom is not null)
         {
@@ -184,17 +184,17 @@ internal static partial class SmokeTest
             Group? retroView = FindRoom(o.RetroView);
             await Retro(window, model, retroRoom, retroView, o);
         }
-        if (o.Phase7Room is not null)
+        if (o.QueueRoom is not null)
         {
-            var room = FindRoom(o.Phase7Room);
-            if (room is not null) await Phase7(window, model, room, o);
-            else Check(false, "phase7 room " + o.Phase7Room + " not found");
+            var room = FindRoom(o.QueueRoom);
+            if (room is not null) await QueueSeek(window, model, room, o);
+            else Check(false, "phase7 room " + o.QueueRoom + " not found");
         }
-        if (o.Phase6Room is not null)
+        if (o.AlarmsRoom is not null)
         {
-            var room = FindRoom(o.Phase6Room);
-            if (room is not null) await Phase6(window, model, room, o);
-            else Check(false, "phase6 room " + o.Phase6Room + " not found");
+            var room = FindRoom(o.AlarmsRoom);
+            if (room is not null) await AlarmsSleepLineIn(window, model, room, o);
+            else Check(false, "phase6 room " + o.AlarmsRoom + " not found");
         }
         if (o.ContentRoom is not null)
         {
@@ -204,8 +204,7 @@ internal static partial class SmokeTest
         }
 
         // Pause/play and, optionally, grouping.
-        var playRoom = o.PlayRoom;
-        var target = FindRoom(playRoom);
+        var target = FindRoom(o.PlayRoom);
         if (o.PlayRoom is not null && target is null) Check(false, "play room " + o.PlayRoom + " not found");
         // A room that is playing or grouped is left alone: the run quits with 2 before any
         // grouping or play command is sent.
@@ -234,11 +233,11 @@ internal static partial class SmokeTest
                 var joined = await WaitCore(model, "core confirms join", player.Id, cg => cg.CoordinatorId == target.CoordinatorId);
                 // The UI must show the join too: the group, no pending mark, and a sidebar row
                 // with exactly two members.
-                var other = await Wait("UI shows joined group", () =>
+                var shown = await Wait("UI shows joined group", () =>
                     model.GroupContaining(player.Id)?.CoordinatorId == target.CoordinatorId
                     && !model.PendingPlayers.Contains(player.Id)
                     && window.Shell.Rooms.Row(target.CoordinatorId)?.Members.Count == 2);
-                Check(joined && other, "join");
+                Check(joined && shown, "join");
                 // Lets the sidebar settle before the screenshot.
                 await Task.Delay(600);
                 await Shot(window, o, "2-grouped");
@@ -270,7 +269,7 @@ internal static partial class SmokeTest
     }
 
     /// <summary>
-    /// Phase 16: the library is a left-nav tab, so the smoke run has to reach it the way the user does, by choosing the tab (SPEC.md §9.2).
+    /// The library is a left-nav tab, so the smoke run has to reach it the way the user does, by choosing the tab.
     /// </summary>
     static async Task Browse(MainWindow window, AppModel model, Options o)
     {
@@ -452,7 +451,7 @@ internal static partial class SmokeTest
         if (stationName is not null)
         {
             // The station is looked up among the favourites and played from there.
-            var favourites = model.BrowseList("FV:2");
+            var favourites = model.BrowseList(ObjectIds.Favourites);
             // Only the first 1000 favourites are searched for the station.
             await favourites.Load(1000);
             var station = favourites.LoadedItems.FirstOrDefault(f => f.Title == stationName && f.IsStation());
@@ -519,7 +518,7 @@ internal static partial class SmokeTest
     }
 
     /// <summary>
-    /// PHASE 8 (rec/22): RETRO MUST DRIVE THE PLAYER. The smoke windows boot the bundled player, hand it the selected room and
+    /// The retro player must drive the speakers. The smoke windows boot the bundled player, hand it the selected room and
     /// its queue, and read the result back out of its store; then Play/Pause are clicked through Webamp's own buttons (JS
     /// .click(), the same path as a key or a tap) and must reach a Speaker. With the room idle the commands are safe.
     /// </summary>
@@ -572,7 +571,7 @@ internal static partial class SmokeTest
         if (driven)
         {
             var coordinator = room!.CoordinatorId;
-            // Played from the player's own transport bar: its Play button, which the contract maps to our PlayCommand.
+            // Played from the player's own transport bar: its Play button, which the page sends as "play" and the window maps to model.Play().
             await RetroScript<object?>("document.querySelector('#webamp #play').click()");
             // The results of these two waits are not checked again; their own PASS or FAIL lines
             // and the failure count carry them.
@@ -583,7 +582,7 @@ internal static partial class SmokeTest
                 g => g.Transport is TransportState.PausedPlayback or TransportState.Stopped, 8);
         }
 
-        // Skins replace the player's appearance in place (rec/25, SKINS_SPEC.md §4). Each bundled skin is installed and the
+        // Skins replace the player's appearance in place. Each bundled skin is installed and the
         // rendered player is screenshot, then the user's own skin is restored so the rest of the run sees the user's appearance.
         string? restore = window.Settings.RetroSkin;
         // The user's skin is read before the loop, because the loop overwrites the setting for
@@ -621,7 +620,7 @@ internal static partial class SmokeTest
         retro.Close();
     }
 
-    private static async Task Phase6(MainWindow window, AppModel model, Group room, Options o)
+    private static async Task AlarmsSleepLineIn(MainWindow window, AppModel model, Group room, Options o)
     {
         if (room.IsPlaying() || room.MemberIds.Length > 1)
         {
@@ -638,7 +637,7 @@ internal static partial class SmokeTest
 
         async Task<Alarm[]> alarms() => await Task.Run(() => core.Alarms(household.Id));
 
-        // The alarms that were already there are read before and after, and must not change (SPEC.md §7.6).
+        // The alarms that were already there are read before and after, and must not change.
         var existing = await alarms();
         Log($"alarms before: {existing.Length} ({existing.Count(a => a.Enabled)} enabled)");
 
@@ -680,7 +679,7 @@ internal static partial class SmokeTest
         var after = (await alarms()).Select(AlarmKey);
         Check(after.SequenceEqual(existing.Select(AlarmKey)), "existing alarms unchanged");
 
-        // Sleep timer on the selected room (SPEC.md §7.5.6).
+        // Sleep timer on the selected room.
         model.SelectRoute(Route.Rooms);
         model.SetSleepTimer(15, id);
         Check(await WaitCore(model, "core reads the sleep timer", id,
@@ -690,7 +689,7 @@ internal static partial class SmokeTest
         model.SetSleepTimer(null, id);
         Check(await WaitCore(model, "sleep timer cancelled", id, g => g.SleepTimerRemainingS is null), "sleep timer cancelled");
 
-        // Line-in (SPEC.md §7.5.6): moot on rooms with no input, exercised on the rest.
+        // Line-in: moot on rooms with no input, exercised on the rest.
         var player = model.FindPlayer(id);
         if (player?.Capabilities is { LineIn: true })
         {

@@ -10,7 +10,7 @@ internal static partial class SmokeTest
     /// track, seek into it, see the position move on, then pause to leave the room as still as it
     /// was.
     /// </summary>
-    static async Task Phase7(MainWindow window, AppModel model, Group room, Options o)
+    static async Task QueueSeek(MainWindow window, AppModel model, Group room, Options o)
     {
         if (room.IsPlaying() || room.MemberIds.Length > 1)
         {
