@@ -247,14 +247,14 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
     CoreConfig Config()
     {
-        var child = settings.CoreConfig();
+        var saved = settings.CoreConfig();
         // Command-line options only add to the saved config: IPs are appended, and flags can turn
         // on but never off.
-        return child with
+        return saved with
         {
-            ManualIps = [.. child.ManualIps, .. App.Options.ManualIps],
-            DisableSsdp = child.DisableSsdp || App.Options.NoSsdp,
-            ForcePolling = child.ForcePolling || App.Options.ForcePolling,
+            ManualIps = [.. saved.ManualIps, .. App.Options.ManualIps],
+            DisableSsdp = saved.DisableSsdp || App.Options.NoSsdp,
+            ForcePolling = saved.ForcePolling || App.Options.ForcePolling,
         };
     }
 

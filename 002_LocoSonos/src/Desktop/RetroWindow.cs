@@ -125,10 +125,10 @@ sealed class RetroWindow : Window
         var html = Path.Combine(AppContext.BaseDirectory, "retro");
         Directory.CreateDirectory(Skins.Directory);
         core.SetVirtualHostNameToFolderMapping(
-            "retro.locosonos.example", html,
+            RetroSkin.AppHost, html,
             CoreWebView2HostResourceAccessKind.DenyCors);
         core.SetVirtualHostNameToFolderMapping(
-            "skins.locosonos.example", Skins.Directory,
+            RetroSkin.SkinsHost, Skins.Directory,
             CoreWebView2HostResourceAccessKind.Allow);
         var s = core.Settings;
         s.AreDefaultContextMenusEnabled = false;
@@ -143,7 +143,7 @@ sealed class RetroWindow : Window
         {
             // Only pages on the retro host may load; any other navigation, including links from
             // skins, is cancelled.
-            if (!e.Uri.StartsWith("https://retro.locosonos.example/",
+            if (!e.Uri.StartsWith($"https://{RetroSkin.AppHost}/",
                 StringComparison.OrdinalIgnoreCase)) e.Cancel = true;
         };
         // Marking the request handled stops WebView2 from opening any popup window.
@@ -151,7 +151,7 @@ sealed class RetroWindow : Window
         // Reloading brings the page back, and it sends "ready" again, which sets IsReady and
         // triggers SendAll.
         core.ProcessFailed += (_, _) => { IsReady = false; core.Reload(); };
-        core.Navigate("https://retro.locosonos.example/index.html");
+        core.Navigate($"https://{RetroSkin.AppHost}/index.html");
     }
 
     void ApplySize()
@@ -438,7 +438,7 @@ sealed class RetroWindow : Window
                 | (enabled ? 0 : Win32.MF_GRAYED),
                 Add(action), text.Replace("&", "&&"));
         void Sub(nint menu, string text, nint sub)
-            => Win32.AppendMenu(menu, Win32.MF_POPUP, (nuint)(long)sub, text);
+            => Win32.AppendMenu(menu, Win32.MF_POPUP, (nuint)sub, text);
         void Separator(nint menu)
             => Win32.AppendMenu(menu, Win32.MF_SEPARATOR, 0, null);
 
@@ -475,13 +475,13 @@ sealed class RetroWindow : Window
         }
         Sub(menu, "Size", sizes);
 
-        var trans = Win32.CreatePopupMenu();
+        var playback = Win32.CreatePopupMenu();
         var focused = model.FocusedGroup;
-        Item(trans, focused is not null && CoreTypes.IsPlaying(focused) ? "Pause" : "Play",
+        Item(playback, focused is not null && CoreTypes.IsPlaying(focused) ? "Pause" : "Play",
             () => model.TogglePlayPause(), enabled: focused is not null);
-        Item(trans, "Next", model.Next, enabled: focused is not null && CoreTypes.UsesQueue(focused));
-        Item(trans, "Previous", model.Previous, enabled: focused is not null && CoreTypes.UsesQueue(focused));
-        Sub(menu, "Playback", trans);
+        Item(playback, "Next", model.Next, enabled: focused is not null && CoreTypes.UsesQueue(focused));
+        Item(playback, "Previous", model.Previous, enabled: focused is not null && CoreTypes.UsesQueue(focused));
+        Sub(menu, "Playback", playback);
         Separator(menu);
 
         Item(menu, "Open LocoSonos", () => OpenMainRequested?.Invoke());
@@ -506,7 +506,7 @@ sealed class RetroWindow : Window
     {
         if (model.BrowseHouseholdId is not { } hid) return;
         BrowseItem[] items;
-        try { items = (await model.ReadAsync(c => c.Browse(hid, "FV:2", 0, 200))).Items; }
+        try { items = (await model.ReadAsync(c => c.Browse(hid, ObjectIds.Favourites, 0, 200))).Items; }
         catch { items = Array.Empty<BrowseItem>(); }
         var menu = Win32.CreatePopupMenu();
         if (items.Length == 0)

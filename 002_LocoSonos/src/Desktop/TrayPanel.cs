@@ -158,7 +158,7 @@ internal sealed class TrayPanel : Window
         Panel = content;
         Content = content;
 
-        ((System.ComponentModel.INotifyPropertyChanged)vm).PropertyChanged += OnChanged;
+        vm.PropertyChanged += OnChanged;
         vm.Members.CollectionChanged += (_, _) => RefreshMembers();
         model.PropertyChanged += (_, e) =>
         {

@@ -50,8 +50,8 @@ internal static class AlarmEditor
 		}
 		music.SelectedItem = current ?? chime;
 		var ui = DispatcherQueue.GetForCurrentThread();
-		var favourites = model.BrowseList("FV:2", householdId);
-		var playlists = model.BrowseList("SQ:", householdId);
+		var favourites = model.BrowseList(ObjectIds.Favourites, householdId);
+		var playlists = model.BrowseList(ObjectIds.SonosPlaylists, householdId);
 		// Both lists load off the UI thread; the continuation must hop back through the dispatcher
 		// captured above before touching the combo box. If the dialog has already closed, the
 		// items are added to a control nobody reads.
@@ -75,7 +75,7 @@ internal static class AlarmEditor
 		var duration = new ComboBox { Header = "Play for", MinWidth = 160 };
 		// An alarm saved with an unusual length, say 45 minutes, keeps that length as an extra
 		// entry instead of being snapped to a preset.
-		var marks = AlarmTypes.DurationMinutes(alarm) is var current2 && !Durations.Contains(current2) ? Durations.Append(current2).ToArray() : Durations;
+		var marks = AlarmTypes.DurationMinutes(alarm) is var currentMinutes && !Durations.Contains(currentMinutes) ? Durations.Append(currentMinutes).ToArray() : Durations;
 		foreach (var minutes in marks) duration.Items.Add(new ComboBoxItem { Content = minutes >= 60 ? (minutes % 60 == 0 ? $"{minutes / 60} hour{(minutes == 60 ? "" : "s")}" : $"{minutes / 60} h {minutes % 60} min") : $"{minutes} minutes", Tag = minutes });
 		// First is safe only because the current duration was appended to marks when it is not one
 		// of the preset lengths.

@@ -97,7 +97,7 @@ internal sealed class BrowseListView : UserControl
     {
         // Recycled containers keep an old row view, so each one is bound again to the paged row it
         // now shows.
-        if ((args.ItemContainer.ContentTemplateRoot as BrowseRowView) is { } row && args.Item is PagedRow<Ffi.Model.BrowseItem> paged)
+        if (args.ItemContainer.ContentTemplateRoot is BrowseRowView row && args.Item is PagedRow<Ffi.Model.BrowseItem> paged)
             row.Bind(paged, numbered);
     }
 

@@ -38,13 +38,12 @@ internal static class BrowseUi
     {
         // Extended selection is opt-in; every other list keeps a single selection, which is what
         // Enter and the right-click fallback read.
-        var list = new ListView
+        return new ListView
         {
             SelectionMode = extended ? ListViewSelectionMode.Extended : ListViewSelectionMode.Single,
             ItemTemplate = RowTemplate,
             IsDoubleTapEnabled = true,
         };
-        return list;
     }
 
     /// <summary>Wires the keyboard and the right-click menu onto a list. Kept apart from <see cref="List"/>

@@ -24,7 +24,7 @@ internal sealed class FavouritesView : RouteView
         Content = new FontIcon { Glyph = "\uE8FD", FontSize = 14 },
     };
 
-    public FavouritesView(AppModel model, AppSettings settings) : base(model, "Favourites", "FV:2")
+    public FavouritesView(AppModel model, AppSettings settings) : base(model, "Favourites", ObjectIds.Favourites)
     {
         this.settings = settings;
 
@@ -60,7 +60,7 @@ internal sealed class FavouritesView : RouteView
 
     protected override async Task Refresh()
     {
-        PagedList<Ffi.Model.BrowseItem> list = Model.BrowseList("FV:2", null);
+        PagedList<Ffi.Model.BrowseItem> list = Model.BrowseList(ObjectIds.Favourites, null);
         await list.Load(1000);
         items = list.LoadedItems;
         // An empty result and a failed load both land here; the error text, when present, replaces
@@ -138,7 +138,7 @@ internal sealed class PlaylistsView : RouteView
     private readonly Button play = new() { Content = "Play" };
     private readonly Button more = new() { Content = "More" };
 
-    public PlaylistsView(AppModel model) : base(model, "Sonos Playlists", "SQ:")
+    public PlaylistsView(AppModel model) : base(model, "Sonos Playlists", ObjectIds.SonosPlaylists)
     {
         AutomationProperties.SetName(back, "Back to playlists");
         back.Click += (_, _) => Open(null);
@@ -180,7 +180,7 @@ internal sealed class PlaylistsView : RouteView
         back.Visibility = play.Visibility = more.Visibility = Ui.Visible(playlist != null);
 
         Body.Content = playlist == null
-            ? new BrowseListView(Model, "SQ:", alphabetical: false, onOpen: Open, onDelete: p => ConfirmDelete(p))
+            ? new BrowseListView(Model, ObjectIds.SonosPlaylists, alphabetical: false, onOpen: Open, onDelete: p => ConfirmDelete(p))
             : new BrowseListView(Model, playlist.Id, alphabetical: false, numbered: true);
     }
 
@@ -207,12 +207,12 @@ internal sealed class PlaylistsView : RouteView
 /// <summary>Radio stations.</summary>
 internal sealed class RadioView : RouteView
 {
-    public RadioView(AppModel model) : base(model, "Radio", "FV:2", "R:0/0") { }
+    public RadioView(AppModel model) : base(model, "Radio", ObjectIds.Favourites, ObjectIds.Radio) { }
 
     protected override async Task Refresh()
     {
-        PagedList<Ffi.Model.BrowseItem> radio = Model.BrowseList("R:0/0", null);
-        PagedList<Ffi.Model.BrowseItem> favourites = Model.BrowseList("FV:2", null);
+        PagedList<Ffi.Model.BrowseItem> radio = Model.BrowseList(ObjectIds.Radio, null);
+        PagedList<Ffi.Model.BrowseItem> favourites = Model.BrowseList(ObjectIds.Favourites, null);
         // The two sources load one after the other, each capped at 1000 items.
         await radio.Load(1000);
         await favourites.Load(1000);

@@ -175,10 +175,10 @@ internal sealed partial class QueueView : UserControl
             header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         }
         header.Children.Add(titles);
-        var buttons = 1;
+        var column = 1;
         foreach (var button in new[] { scrollButton, saveButton, clearButton })
         {
-            Grid.SetColumn(button, buttons++);
+            Grid.SetColumn(button, column++);
             header.Children.Add(button);
         }
 
@@ -319,13 +319,13 @@ internal sealed partial class QueueView : UserControl
         // Indexes are collected and sorted before any removal, so deleting row 3 does not shift
         // row 7 out from under the next call. Each removal is sent to the model by its own
         // position, highest first.
-        foreach (var row in view.SelectedItems.OfType<PagedRow<QueueItem>>()
+        foreach (var index in view.SelectedItems.OfType<PagedRow<QueueItem>>()
             .Select(r => r.Index)
             .OrderDescending()
             .ToList())
         {
-            list.RemoveRow(row);
-            model.QueueRemove((uint)row + 1, Reload);
+            list.RemoveRow(index);
+            model.QueueRemove((uint)index + 1, Reload);
         }
         UpdateState();
     }

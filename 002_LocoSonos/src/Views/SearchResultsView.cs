@@ -65,13 +65,13 @@ internal sealed class SearchResultsView : UserControl {
 
             // Two browses (favourites and Sonos playlists); only the first page of each is
             // loaded and filtered by title.
-            const int kShown = 1000;
-            var favourites = model.BrowseList("FV:2");
-            var playlists = model.BrowseList("SQ:");
+            const int LoadCount = 1000;
+            var favourites = model.BrowseList(ObjectIds.Favourites);
+            var playlists = model.BrowseList(ObjectIds.SonosPlaylists);
             // The library index supplies artists, albums and tracks.
             var indexTask = model.SearchLibraryAsync(term);
-            await favourites.Load(kShown);
-            await playlists.Load(kShown);
+            await favourites.Load(LoadCount);
+            await playlists.Load(LoadCount);
             SearchResults? results = null;
             try {
                 results = await indexTask;
@@ -103,7 +103,7 @@ internal sealed class SearchResultsView : UserControl {
                 ScrollViewer.SetVerticalScrollMode(list, ScrollMode.Disabled);
                 ScrollViewer.SetVerticalScrollBarVisibility(list, ScrollBarVisibility.Disabled);
                 list.ContainerContentChanging += (_, a) => {
-                    if (((ContentControl)a.ItemContainer).ContentTemplateRoot is LocoSonos.Controls.BrowseRowView row && a.Item is BrowseItem i) {
+                    if (a.ItemContainer.ContentTemplateRoot is LocoSonos.Controls.BrowseRowView row && a.Item is BrowseItem i) {
                         row.Show(i);
                     }
                 };

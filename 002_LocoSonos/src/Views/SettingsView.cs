@@ -43,19 +43,19 @@ internal sealed class SettingsView : UserControl
         this.model = model; this.settings = settings; this.reconnect = reconnect;
         this.applyDesktop = applyDesktop; this.desktop = desktop;
 
-        var c = new StackPanel { Spacing = 8, Padding = new Thickness(32, 20, 32, 32), MaxWidth = 720, HorizontalAlignment = HorizontalAlignment.Left };
-        c.Children.Add(new TextBlock { Text = "Settings", Style = Res<Style>("TitleTextBlockStyle"), Margin = new Thickness(0, 0, 0, 8) });
+        var page = new StackPanel { Spacing = 8, Padding = new Thickness(32, 20, 32, 32), MaxWidth = 720, HorizontalAlignment = HorizontalAlignment.Left };
+        page.Children.Add(new TextBlock { Text = "Settings", Style = Res<Style>("TitleTextBlockStyle"), Margin = new Thickness(0, 0, 0, 8) });
 
-        General(c);
-        Rooms(c);
-        Keyboard(c);
-        Appearance(c);
-        Network(c);
-        Updates(c);
-        Advanced(c);
-        About(c);
+        General(page);
+        Rooms(page);
+        Keyboard(page);
+        Appearance(page);
+        Network(page);
+        Updates(page);
+        Advanced(page);
+        About(page);
 
-        Content = new ScrollViewer { Content = c };
+        Content = new ScrollViewer { Content = page };
 
         // The cache size is read asynchronously each time the page loads, so it reflects clears
         // made elsewhere.
@@ -132,7 +132,7 @@ internal sealed class SettingsView : UserControl
         if (recording != action) return;
         // The key is read before Handled is set so the cast reflects the raw virtual key; Handled
         // stops the button from also acting on Space or Enter as a click while recording.
-        var key = (uint)(int)e.Key;
+        var key = (uint)e.Key;
         e.Handled = true;
 
         // Escape backs out without changing anything, which is what people expect from this control.
@@ -210,7 +210,7 @@ internal sealed class SettingsView : UserControl
             skin.SelectedItem ??= skin.Items.FirstOrDefault();
             // The bundled classic skin can't be removed, so Remove is disabled while it is
             // selected.
-            remove.IsEnabled = settings.RetroSkin != "locosonos-classic.wsz";
+            remove.IsEnabled = settings.RetroSkin != RetroSkin.ClassicId;
         }
 
         void Changed() { settings.Save(); RetroMode.Window?.SettingsChanged(); }
@@ -222,7 +222,7 @@ internal sealed class SettingsView : UserControl
             if (skin.SelectedItem is ComboBoxItem { Tag: string id } && id != settings.RetroSkin)
             {
                 settings.RetroSkin = id;
-                remove.IsEnabled = id != "locosonos-classic.wsz";
+                remove.IsEnabled = id != RetroSkin.ClassicId;
                 Changed();
             }
         };
@@ -231,7 +231,7 @@ internal sealed class SettingsView : UserControl
             // Removing always falls back to the classic skin, even when the saved id wasn't found
             // in the store.
             if (store.Find(settings.RetroSkin) is { } current) store.Remove(current);
-            settings.RetroSkin = "locosonos-classic.wsz";
+            settings.RetroSkin = RetroSkin.ClassicId;
             Skins(); Changed();
         };
 

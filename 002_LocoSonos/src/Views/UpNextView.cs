@@ -140,13 +140,10 @@ internal sealed class UpNextView : UserControl
 			var length = new TextBlock { Text = item.DurationMs is { } ms ? CoreTypes.FormatTime(ms) : "", Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"] };
 			Grid.SetColumn(length, 1);
 			face.Children.Add(length);
-			var art = new Button { Content = face, HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Stretch, Style = (Style)Application.Current.Resources["IconButton"] };
-			AutomationProperties.SetName(art, $"Play {item.Title} now");
-			// Copied into a local so each tile's handler keeps its own position rather than
-			// reading the loop variable.
-			var pos = item.Position;
-			art.Click += (_, _) => model.QueuePlayAt(pos);
-			rows.Children.Add(art);
+			var tile = new Button { Content = face, HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Stretch, Style = (Style)Application.Current.Resources["IconButton"] };
+			AutomationProperties.SetName(tile, $"Play {item.Title} now");
+			tile.Click += (_, _) => model.QueuePlayAt(item.Position);
+			rows.Children.Add(tile);
 		}
 	}
 }
