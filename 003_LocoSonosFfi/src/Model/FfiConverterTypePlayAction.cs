@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using LocoSonos.Ffi;
 using LocoSonos.Ffi.Model;
-using LocoSonos.Ffi.Model;
 using System.Collections.Concurrent;
 
 #pragma warning disable 8625

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using LocoSonos.Ffi;
 using LocoSonos.Ffi.Model;
-using LocoSonos.Ffi.Model;
 using System.Collections.Concurrent;
 
 #pragma warning disable 8625

@@ -16,7 +16,7 @@ namespace LocoSonos.Ffi.Model {
         public override string? Read(BigEndianStream stream)
         {
             // Any nonzero tag is taken as present; only 0 means null.
-            if (stream.ReadByte() == (byte)0) {
+            if (stream.ReadByte() == 0) {
                 return null;
             }
             return FfiConverterString.INSTANCE.Read(stream);
@@ -42,10 +42,10 @@ namespace LocoSonos.Ffi.Model {
         public override void Write(string? value, BigEndianStream stream)
         {
             if (value == null) {
-                stream.WriteByte((byte)0);
+                stream.WriteByte(0);
             } else {
-                stream.WriteByte((byte)1);
-                FfiConverterString.INSTANCE.Write((string)value, stream);
+                stream.WriteByte(1);
+                FfiConverterString.INSTANCE.Write(value, stream);
             }
         }
         public static FfiConverterOptionalString INSTANCE = new FfiConverterOptionalString();
@@ -59,7 +59,7 @@ namespace LocoSonos.Ffi.Model {
     {
         public override NowPlaying? Read(BigEndianStream stream)
         {
-            if (stream.ReadByte() == (byte)0) {
+            if (stream.ReadByte() == 0) {
                 return null;
             }
             return FfiConverterTypeNowPlaying.INSTANCE.Read(stream);
@@ -74,17 +74,17 @@ namespace LocoSonos.Ffi.Model {
             if (value == null) {
                 return 1;
             } else {
-                return 1 + FfiConverterTypeNowPlaying.INSTANCE.AllocationSize((NowPlaying)value);
+                return 1 + FfiConverterTypeNowPlaying.INSTANCE.AllocationSize(value);
             }
         }
 
         public override void Write(NowPlaying? value, BigEndianStream stream)
         {
             if (value == null) {
-                stream.WriteByte((byte)0);
+                stream.WriteByte(0);
             } else {
-                stream.WriteByte((byte)1);
-                FfiConverterTypeNowPlaying.INSTANCE.Write((NowPlaying)value, stream);
+                stream.WriteByte(1);
+                FfiConverterTypeNowPlaying.INSTANCE.Write(value, stream);
             }
         }
         public static FfiConverterOptionalTypeNowPlaying INSTANCE = new FfiConverterOptionalTypeNowPlaying();
@@ -489,16 +489,6 @@ namespace LocoSonos.Ffi.Model {
     }
 
     /// <summary>
-    /// Sequential layout keeps the field order length then data, which the native side relies on
-    /// when reading the struct.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
-    internal struct ForeignBytes {
-        public int length;
-        public IntPtr data;
-    }
-
-    /// <summary>
     /// The explicit numbers stay on this side: the converters send each member as its value plus
     /// one, a tag from 1.
     /// </summary>
@@ -577,10 +567,10 @@ namespace LocoSonos.Ffi.Model {
 namespace LocoSonos.Ffi {
     using LocoSonos.Ffi.Model;
 
-    internal interface CallStatusErrorHandler<E> where E: Exception {
-        E Lift(RustBuffer error_buf);
-    }
-
+    /// <summary>
+    /// Sequential layout keeps the field order length then data, which the native side relies on
+    /// when reading the struct.
+    /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     internal struct ForeignBytes {
         public int length;
