@@ -48,7 +48,7 @@ public static class Ui
 
     /// <summary>
     /// A favourite that can be played but not queued gets the same glyph as a track, so arm order
-    /// matters: this guard must stay above the plain Favorite arm.
+    /// matters: this guard must stay above the plain Favourite arm.
     /// </summary>
     public static string Kind(BrowseItem item) => item.Kind switch
     {
